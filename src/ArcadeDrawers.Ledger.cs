@@ -477,8 +477,8 @@ namespace ArcadeDrawers
                 if (ModConfig.StoreAllSkipsHotbar.Value && item.m_gridPos.y == 0) continue;  // row 0 = hotbar
 
                 var key = ItemInfo.DataKey(item);
-                // StoreAll passes preferExisting: false, where StoreStack passes true.
-                var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, Center, ModConfig.LedgerRange.Value, preferExisting: false, source: Delivery.Return);
+                // StoreAll passes UseFree: false, where StoreStack passes true.
+                var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, Center, ModConfig.LedgerRange.Value, UseFree: false, Overflow: Delivery.Return);
 
                 if (deposited > 0)
                 {
@@ -520,7 +520,7 @@ namespace ArcadeDrawers
             }
 
             var key = ItemInfo.DataKey(item);
-            var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, _instance.Center, ModConfig.LedgerRange.Value, preferExisting: true, source: Delivery.Return);
+            var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, _instance.Center, ModConfig.LedgerRange.Value, UseFree: true, Overflow: Delivery.Return);
             if (deposited <= 0)
             {
                 player.Message(MessageHud.MessageType.Center, Loc.T("MsgNoRoomDrawer"));

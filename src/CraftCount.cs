@@ -156,33 +156,4 @@ namespace ArcadeDrawers
             return __exception;
         }
     }
-
-    [HarmonyPatch(typeof(Inventory), "CountItems")]
-    internal static class Inventory_CountItems_Patch
-    {
-        /// <summary>
-        /// Drawer stock is added only for the local player's inventory inside a crafting context.
-        /// The quality argument is ignored.
-        /// </summary>
-        private static void Postfix(Inventory __instance, string name, int quality, ref int __result)
-        {
-            if (CraftContext.Active && !string.IsNullOrEmpty(name) && CraftContext.IsLocalInventory(__instance))
-            {
-                int crafts = DrawerNetwork.CraftCount(name);
-                if (crafts > 0)
-                    __result += crafts;
-            }
-        }
-    }
-
-    [HarmonyPatch(typeof(Inventory), "HaveItem", typeof(string), typeof(bool))]
-    internal static class Inventory_HaveItem_Patch
-    {
-        private static void Postfix(Inventory __instance, string name, ref bool __result)
-        {
-            // HaveItem turns true when any drawer holds the item.
-            if (!__result && CraftContext.Active && name != null && CraftContext.IsLocalInventory(__instance))
-                __result = DrawerNetwork.CraftCount(name) > 0;
-        }
-    }
 }
