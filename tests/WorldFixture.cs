@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ArcadeDrawers.Example;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,6 +22,37 @@ namespace ArcadeDrawers.Tests
         }
 
         protected string ConfigFile => Directory.GetFiles(ConfigDir, "*.cfg").Single();
+
+        protected static Player Player => World.Player;
+
+        // Puts items of the game's object database into the local player's inventory.
+        protected static ItemDrop.ItemData Give(string prefab, int amount)
+        {
+            var item = ObjectDB.instance.GetItemPrefab(prefab).GetComponent<ItemDrop>().m_itemData.Clone();
+            item.m_stack = amount;
+            item.m_dropPrefab = ObjectDB.instance.GetItemPrefab(prefab);
+            Assert.True(Player.GetInventory().AddItem(item));
+            return item;
+        }
+
+        // A drawer placed in the world, as the player builds it.
+        protected static Drawer PlaceDrawer(string prefab = "arcade_drawer_wood_x1", float x = 0f)
+        {
+            var drawer = World.Place(prefab, new Vector3(x, 0f, 2f)).GetComponent<Drawer>();
+            World.Step();
+            return drawer;
+        }
+
+        protected static DrawerSlot Slot(Drawer drawer, int slot) =>
+            drawer.GetComponentsInChildren<DrawerSlot>().Single(s => s.m_slot == slot);
+
+        // Stores items into a compartment through the game's own call: the player uses the item on it.
+        protected static void Fill(Drawer drawer, int slot, string prefab, int amount)
+        {
+            Assert.True(Slot(drawer, slot).UseItem(Player, Give(prefab, amount)));
+            Assert.Equal(0, Player.GetInventory().CountItems(ObjectDB.instance.GetItemPrefab(prefab)
+                .GetComponent<ItemDrop>().m_itemData.m_shared.m_name));
+        }
 
         public virtual void Dispose()
         {
