@@ -130,9 +130,10 @@ namespace ArcadeDrawers
                 // Falls back to the prefab name when nothing is stored under the shared name.
                 if (crafts <= 0 && resource.m_resItem.gameObject != null)
                     crafts = DrawerNetwork.CraftCount(resource.m_resItem.gameObject.name);
-                // Skips the ingredient when the inventory already covers it, or when the drawers
-                // cannot complete it.
-                if (invCount >= need || invCount + crafts < need) continue;
+                // Stops when the inventory already covers the ingredient, as the game pays with it;
+                // skips the ingredient when the drawers cannot complete it.
+                if (invCount >= need) break;
+                if (invCount + crafts < need) continue;
 
                 // Only the shortfall is moved into the inventory, where the game's own removal
                 // consumes it. Example: need 5, have 2, so take 3. The loop breaks after the first
