@@ -139,11 +139,11 @@ namespace ArcadeDrawers
 
         /// <summary>
         /// Checks both the cleaned and the raw prefab name, so a list entry written either way
-        /// matches. A null or empty name is never blacklisted.
+        /// matches. A null or empty name is never blacklisted, nor any name while ProtectRareWood is off.
         /// </summary>
         internal static bool IsWoodKilnBlacklisted(string prefabName)
         {
-            if (string.IsNullOrEmpty(prefabName)) return false;
+            if (string.IsNullOrEmpty(prefabName) || !AutoFeedProtectRareWood.Value) return false;
             string clean = ItemInfo.CleanPrefabName(prefabName);
             HashSet<string> set = GetKilnWoodBlacklistSet();
             return set.Contains(clean) || set.Contains(prefabName);

@@ -42,13 +42,13 @@ public class Smelter : MonoBehaviour
         m_nview.Register<string, bool>("RPC_AddOre", RPC_AddOre);
     }
 
-    // The game runs UpdateSmelter once a second.
+    // The game runs UpdateSmelter once a second on every peer; only the owner's does the work.
     private void Update()
     {
         m_updateTimer += Time.deltaTime;
         if (m_updateTimer < 1f) return;
         m_updateTimer = 0f;
-        if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner()) UpdateSmelter();
+        if (m_nview != null && m_nview.IsValid()) UpdateSmelter();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
