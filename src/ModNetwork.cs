@@ -88,7 +88,7 @@ namespace ArcadeDrawers
             if (!_helloSent || others.Any(id => !_knownPlayers.Contains(id)))
             {
                 _helloSent = true;
-                ZRoutedRpc.instance.InvokeRoutedRPC(0L, RpcHello, "1.0.8");
+                ZRoutedRpc.instance.InvokeRoutedRPC(0L, RpcHello, ArcadeDrawersPlugin.PluginVersion);
             }
             // The known set is replaced each tick. A player who leaves and returns triggers a
             // fresh hello.
@@ -104,9 +104,9 @@ namespace ArcadeDrawers
                 string theirs;
                 if (Versions.TryGetValue(id, out theirs))
                 {
-                    if (theirs != "1.0.8")
+                    if (theirs != ArcadeDrawersPlugin.PluginVersion)
                     {
-                        Warn(id, "has ArcadeDrawers " + theirs + " instead of 1.0.8: the drawers may not work right near them.");
+                        Warn(id, "has ArcadeDrawers " + theirs + " instead of " + ArcadeDrawersPlugin.PluginVersion + ": the drawers may not work right near them.");
                     }
                     // A peer that has announced itself never reaches the silence check.
                     continue;
