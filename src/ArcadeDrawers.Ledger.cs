@@ -402,9 +402,9 @@ namespace ArcadeDrawers
             if (element.m_tooltip != null)
             {
                 bool bg_lang = Loc.IsBulgarian;
-                // Plural suffix for HintClick. One compartment gives Bulgarian "а" or English
-                // nothing, more gives "и" or "s".
-                var stackWord = entry.Compartments == 1 ? (bg_lang ? "а" : "") : (bg_lang ? "и" : "s");
+                // Plural suffix for HintClick. One compartment gives nothing ("чекмедже", "drawer"),
+                // more gives Bulgarian "та" ("чекмеджета") or English "s".
+                var stackWord = entry.Compartments == 1 ? "" : (bg_lang ? "та" : "s");
                 element.m_tooltip.Set(shared.m_name, Loc.T("HintClick", entry.Count, entry.Compartments, stackWord), null);
             }
         }
