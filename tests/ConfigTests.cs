@@ -12,7 +12,7 @@ namespace ArcadeDrawers.Tests
     public class ConfigTests : WorldTest
     {
         // Edits the .cfg file by hand, as a player does in an editor: "key = value" under its [section].
-        private string Edit(string text, string section, string key, string value)
+        private static string Edit(string text, string section, string key, string value)
         {
             var block = new Regex(@"(\[" + Regex.Escape(section) + @"\][^\[]*?^" + key + @" = )[^\r\n]*", RegexOptions.Multiline);
             Assert.Matches(block, text);
