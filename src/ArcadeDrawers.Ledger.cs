@@ -276,14 +276,7 @@ namespace ArcadeDrawers
             }
 
             // The item total sums every entry in range, not just those that pass the filter.
-            if (bg)
-            {
-                _status.text = $"Чекмеджета: <b>{drawerCount}</b>   •   Предмети: <b>{ItemInfo.ShortCount(all.Sum(e => e.Count))}</b>   •   Свободни: <b>{freeSlots}</b>{badge}";
-            }
-            else
-            {
-                _status.text = $"Drawers: <b>{drawerCount}</b>   •   Items: <b>{ItemInfo.ShortCount(all.Sum(e => e.Count))}</b>   •   Free slots: <b>{freeSlots}</b>{badge}";
-            }
+            _status.text = Loc.T("StatusText", drawerCount, ItemInfo.ShortCount(all.Sum(e => e.Count)), freeSlots) + badge;
 
             // Labels are rewritten on every refresh so a language change applies without
             // rebuilding the panel.

@@ -39,6 +39,7 @@ namespace ArcadeDrawers.Tests
             World.Step();
             Assert.Contains("❖ LAGER-HAUPTBUCH ❖", Texts(panel));
             Assert.Contains("Alles einlagern", Texts(panel));
+            Assert.Contains(Texts(panel), t => t.StartsWith("Schubladen: <b>1</b>"));
             Assert.Equal("NoSuchKey", Loc.T("NoSuchKey"));
         }
 
