@@ -18,13 +18,6 @@ namespace ArcadeDrawers.Tests
         private static T FrontPart<T>(Drawer drawer, int slot, string part) where T : Component =>
             drawer.m_faces[slot].Find("front").Find(part).GetComponent<T>();
 
-        // Fills every inventory cell with full stacks of stone.
-        private static void FillInventory()
-        {
-            var inventory = Player.GetInventory();
-            Give("Stone", 50 * inventory.GetWidth() * inventory.GetHeight());
-        }
-
         private static ZDO Zdo(Drawer drawer) => drawer.GetComponent<ZNetView>().GetZDO();
 
         // Tests that play another peer switch the session id; the next test starts as peer 1 again.

@@ -7,16 +7,6 @@ namespace ArcadeDrawers.Tests
 {
     public class LanguageTests : WorldTest
     {
-        // The ledger placed beside the drawers and opened by the player.
-        private static LedgerPanel OpenLedger()
-        {
-            var ledger = World.Place("arcade_drawer_ledger", new Vector3(1f, 0f, 1f)).GetComponent<Ledger>();
-            World.Step();
-            Assert.True(ledger.Interact(Player, false, false));
-            World.Step();
-            return Resources.FindObjectsOfTypeAll<LedgerPanel>().Single();
-        }
-
         private static string[] Texts(LedgerPanel panel) =>
             panel.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).ToArray();
 

@@ -12,20 +12,6 @@ namespace ArcadeDrawers.Tests
     // Jobs 18-25: the ledger piece and its panel, driven through the panel's own UI objects.
     public class LedgerTests : WorldTest
     {
-        private static Ledger PlaceLedger()
-        {
-            var ledger = World.Place("arcade_drawer_ledger", new Vector3(0f, 0f, 1f)).GetComponent<Ledger>();
-            World.Step();
-            return ledger;
-        }
-
-        private static LedgerPanel Open(Ledger ledger = null)
-        {
-            Assert.True((ledger ?? PlaceLedger()).Interact(Player, false, false));
-            World.Step();
-            return Resources.FindObjectsOfTypeAll<LedgerPanel>().Single();
-        }
-
         // Past the panel's half-second refresh, so changes made elsewhere show.
         private static void Wait() => StandIn.Step(0.6f);
 
@@ -42,12 +28,6 @@ namespace ArcadeDrawers.Tests
             Tiles(panel).Select(t => t.m_tooltip.m_topic + " " + t.m_amount.text).ToArray();
 
         private static int Carried(string prefab) => Player.GetInventory().CountItems("$item_" + prefab.ToLowerInvariant());
-
-        // Leaves the given number of inventory cells free, the rest full of stone.
-        private static void FillInventory(int freeCells)
-        {
-            for (int i = Player.GetInventory().GetAllItems().Count; i < 32 - freeCells; i++) Give("Stone", 50);
-        }
 
         public override void Dispose()
         {
@@ -88,7 +68,7 @@ namespace ArcadeDrawers.Tests
         [Fact]
         public void Browse_ListsOneTilePerItemByName_WithStatus_SearchAndEmptyTexts()
         {
-            var panel = Open();
+            var panel = OpenLedger();
             Assert.Equal("No drawers within 25 m", Text(panel, "empty"));
 
             var a = PlaceDrawer("arcade_drawer_wood_x2");
@@ -121,7 +101,7 @@ namespace ArcadeDrawers.Tests
             var drawer = PlaceDrawer();
             Fill(drawer, 0, "Wood", 200);
             FillInventory(3);
-            var tile = Tiles(Open()).Single();
+            var tile = Tiles(OpenLedger()).Single();
 
             tile.GetComponent<Button>().onClick.Invoke();
             Assert.Equal(50, Carried("Wood"));
@@ -140,7 +120,7 @@ namespace ArcadeDrawers.Tests
             Fill(drawer, 0, "Wood", 100);
             FillInventory(1);
             Give("Wood", 40);
-            var button = Tiles(Open()).Single().GetComponent<Button>();
+            var button = Tiles(OpenLedger()).Single().GetComponent<Button>();
 
             button.onClick.Invoke();
             Assert.Equal(50, Carried("Wood"));
@@ -157,7 +137,7 @@ namespace ArcadeDrawers.Tests
             Fill(drawer, 0, "Wood", 10);
             Give("Wood", 50);
             Give("Wood", 20).m_gridPos = new Vector2i(0, 1);
-            var panel = Open();
+            var panel = OpenLedger();
 
             Click(panel, "store_all");
             Assert.Equal(30, drawer.GetCount(0));
@@ -177,7 +157,7 @@ namespace ArcadeDrawers.Tests
             Fill(drawer, 0, "Wood", 10);
             Give("Coal", 5).m_gridPos = new Vector2i(0, 1);
 
-            Click(Open(), "store_all");
+            Click(OpenLedger(), "store_all");
             Assert.True(drawer.IsFree(1));
             Assert.Equal(5, Carried("Coal"));
             Assert.Equal("No drawer holds items from your inventory", Player.Messages.Last());
@@ -193,7 +173,7 @@ namespace ArcadeDrawers.Tests
             gui.OnSelectedItem(gui.m_playerGrid, coal, coal.m_gridPos, InventoryGrid.Modifier.Move);
             Assert.True(drawer.IsFree(0));
 
-            Open();
+            OpenLedger();
             gui.OnSelectedItem(gui.m_playerGrid, coal, coal.m_gridPos, InventoryGrid.Modifier.Move);
             Assert.Equal("Coal", drawer.GetItem(0));
             Assert.Equal(7, drawer.GetCount(0));
@@ -203,7 +183,7 @@ namespace ArcadeDrawers.Tests
         [Fact]
         public void AutoFeedWindow_EachRowFlipsItsSetting_AndItsLookFollows()
         {
-            var panel = Open();
+            var panel = OpenLedger();
             Click(panel, "autofeed_btn");
             var modal = Named<Image>(panel, "autofeed_modal");
             Assert.True(modal.gameObject.activeSelf);
@@ -227,7 +207,7 @@ namespace ArcadeDrawers.Tests
         [Fact]
         public void KilnWoods_EachButtonTogglesItsWood_AndItsBadgeAndTooltipFollow()
         {
-            var panel = Open();
+            var panel = OpenLedger();
             Click(panel, "autofeed_btn");
 
             foreach (var wood in new[] { "Wood", "FineWood", "RoundLog", "ElderBark", "YggdrasilWood", "Blackwood" })
@@ -247,7 +227,7 @@ namespace ArcadeDrawers.Tests
         public void KilnWoods_BlackwoodAndAshwoodGoTogether()
         {
             ModConfig.AutoFeedKilnWoodBlacklist.Value = "Wood,Ashwood";
-            var panel = Open();
+            var panel = OpenLedger();
             Click(panel, "autofeed_btn");
 
             Click(panel, "wood_Blackwood");
@@ -269,7 +249,7 @@ namespace ArcadeDrawers.Tests
             Fill(b, 0, "Wood", 7);
             Fill(b, 1, "Coal", 3);
 
-            var panel = Open();
+            var panel = OpenLedger();
             var tiles = Tiles(panel);
             Assert.Equal(new[] { "$item_coal 3", "$item_wood 17", "$item_wood 5" }, Shown(panel).OrderBy(s => s));
             Assert.Contains(" in 2 drawers", tiles.Single(t => t.m_amount.text == "17").m_tooltip.m_text);
@@ -282,7 +262,7 @@ namespace ArcadeDrawers.Tests
             var drawer = PlaceDrawer("arcade_drawer_wood_x2");
             Fill(drawer, 0, "RoundLog", 4);
             Fill(drawer, 1, "FineWood", 6);
-            var panel = Open();
+            var panel = OpenLedger();
             var search = panel.GetComponentInChildren<TMP_InputField>();
 
             search.text = "core w";
@@ -300,22 +280,22 @@ namespace ArcadeDrawers.Tests
         public void Panel_ClosesWhenLedgerGoesInventoryHidesContainerOpensOrPlayerWalksAway()
         {
             var ledger = PlaceLedger();
-            Open(ledger);
+            OpenLedger(ledger);
             InventoryGui.instance.Hide();
             Assert.False(LedgerPanel.IsOpen);
 
-            Open(ledger);
+            OpenLedger(ledger);
             InventoryGui.instance.Show(World.Place("piece_chest_wood", new Vector3(3f, 0f, 0f)).GetComponent<Container>());
             Assert.False(LedgerPanel.IsOpen);
 
             InventoryGui.instance.Hide();
-            Open(ledger);
+            OpenLedger(ledger);
             Player.transform.position = new Vector3(0f, 0f, 6.5f);
             World.Step();
             Assert.False(LedgerPanel.IsOpen);
 
             Player.transform.position = Vector3.zero;
-            Open(ledger);
+            OpenLedger(ledger);
             Object.Destroy(ledger.gameObject);
             World.Step();
             Assert.False(LedgerPanel.IsOpen);
@@ -324,7 +304,7 @@ namespace ArcadeDrawers.Tests
         [Fact]
         public void Panel_HeaderDragsIt_AndTheWheelScrollsItUnderThePointer()
         {
-            var panel = Open();
+            var panel = OpenLedger();
             var rect = (RectTransform)panel.transform;
             var start = rect.anchoredPosition;
             var dragger = Named<PanelDragger>(panel, "header_bar");
@@ -347,7 +327,7 @@ namespace ArcadeDrawers.Tests
         [Fact]
         public void Panel_SearchFocus_HidesTheGamesKeysAndButtons_EscapeAside()
         {
-            var panel = Open();
+            var panel = OpenLedger();
             panel.GetComponentInChildren<TMP_InputField>().ActivateInputField();
             World.Step();
             ZInput.PressButton("Use");

@@ -46,6 +46,29 @@ namespace ArcadeDrawers.Tests
         protected static DrawerSlot Slot(Drawer drawer, int slot) =>
             drawer.GetComponentsInChildren<DrawerSlot>().Single(s => s.m_slot == slot);
 
+        // Leaves the given number of inventory cells free, the rest full of stone.
+        protected static void FillInventory(int freeCells = 0)
+        {
+            var inventory = Player.GetInventory();
+            for (int i = inventory.GetAllItems().Count; i < inventory.GetWidth() * inventory.GetHeight() - freeCells; i++)
+                Give("Stone", 50);
+        }
+
+        protected static Ledger PlaceLedger()
+        {
+            var ledger = World.Place("arcade_drawer_ledger", new Vector3(0f, 0f, 1f)).GetComponent<Ledger>();
+            World.Step();
+            return ledger;
+        }
+
+        // The player uses the ledger, which opens its panel.
+        protected static LedgerPanel OpenLedger(Ledger ledger = null)
+        {
+            Assert.True((ledger ?? PlaceLedger()).Interact(Player, false, false));
+            World.Step();
+            return Resources.FindObjectsOfTypeAll<LedgerPanel>().Single();
+        }
+
         // Stores items into a compartment through the game's own call: the player uses the item on it.
         protected static void Fill(Drawer drawer, int slot, string prefab, int amount)
         {
