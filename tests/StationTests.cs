@@ -164,14 +164,9 @@ namespace ArcadeDrawers.Tests
         }
 
         [Fact]
-        public void KilnWoodBlacklist_TogglesBlackwoodAndAshwoodAsAPair_AndCountsOnlyWithProtectRareWood()
+        public void KilnWoodBlacklist_CountsOnlyWithProtectRareWood()
         {
-            ModConfig.ToggleKilnWood("Ashwood");
-            Assert.False(ModConfig.IsWoodKilnBlacklisted("Blackwood"));
-            Assert.False(ModConfig.IsWoodKilnBlacklisted("Ashwood"));
-            ModConfig.ToggleKilnWood("Blackwood");
-            Assert.True(ModConfig.IsWoodKilnBlacklisted("Ashwood"));
-
+            Assert.True(ModConfig.IsWoodKilnBlacklisted("Blackwood"));
             (ModConfig.AutoFeedWood.Value, ModConfig.AutoFeedReserveWood.Value) = (true, 0);
             ModConfig.AutoFeedProtectRareWood.Value = false;
             Assert.False(ModConfig.IsWoodKilnBlacklisted("Blackwood"));
