@@ -13,7 +13,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
 
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -40,9 +39,6 @@ namespace BepInEx.Configuration
             return typed;
         }
 
-        public override bool IsValid(object value)
-            => value is T typed && MinValue.CompareTo(typed) <= 0 && MaxValue.CompareTo(typed) >= 0;
-
         public override string ToDescriptionString()
             => "# Acceptable value range: From " + ValueText.Write(MinValue) + " to " + ValueText.Write(MaxValue);
     }
@@ -62,7 +58,7 @@ namespace BepInEx.Configuration
 
         public override object Clamp(object value) => IsValid(value) ? value : AcceptableValues[0];
 
-        public override bool IsValid(object value)
+        public bool IsValid(object value)
             => value is T typed && AcceptableValues.Contains(typed, EqualityComparer<T>.Default);
 
         public override string ToDescriptionString()

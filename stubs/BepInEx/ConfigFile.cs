@@ -37,10 +37,6 @@ namespace BepInEx.Configuration
 
         public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
 
-        public ConfigEntryBase this[string section, string key] => _entries[new ConfigDefinition(section, key)];
-
-        public bool ContainsKey(ConfigDefinition key) => _entries.ContainsKey(key);
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
             => Bind(section, key, defaultValue, new ConfigDescription(description));
 

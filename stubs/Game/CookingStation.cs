@@ -17,7 +17,6 @@ public class CookingStation : MonoBehaviour
         public float m_cookTime = 10f;
     }
 
-    public string m_name = "$piece_cookingstation";
     public Skills.SkillType m_skill = Skills.SkillType.Cooking;
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
     public Transform[] m_slots = new Transform[0];

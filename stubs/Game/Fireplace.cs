@@ -38,14 +38,6 @@ public class Fireplace : MonoBehaviour
         SetFuel(GetFuel() - Time.deltaTime / m_secPerFuel);
     }
 
-    public string GetHoverText()
-    {
-        string text = m_name + " ( $piece_fire_fuel " + Mathf.CeilToInt(GetFuel()) + "/" + (int)m_maxFuel + " )";
-        if (m_canRefill && !m_infiniteFuel && m_fuelItem != null)
-            text += "\n[<color=yellow><b>$KEY_Use</b></color>] $piece_use " + m_fuelItem.m_itemData.m_shared.m_name;
-        return Localization.instance.Localize(text);
-    }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid user, bool hold, bool alt)
     {

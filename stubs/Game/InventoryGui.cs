@@ -10,7 +10,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class InventoryGui : MonoBehaviour
@@ -383,19 +382,10 @@ public class UITooltip : MonoBehaviour
     }
 }
 
-// Pointer clicks on a UI object, by button.
-public class UIInputHandler : MonoBehaviour, IPointerClickHandler
+// Pointer clicks on a UI object: the right-click handler.
+public class UIInputHandler : MonoBehaviour
 {
-    public Action<UIInputHandler> m_onLeftClick;
     public Action<UIInputHandler> m_onRightClick;
-    public Action<UIInputHandler> m_onMiddleClick;
-
-    public void OnPointerClick(PointerEventData eventData)
-    {
-        if (eventData.button == PointerEventData.InputButton.Left) m_onLeftClick?.Invoke(this);
-        else if (eventData.button == PointerEventData.InputButton.Right) m_onRightClick?.Invoke(this);
-        else m_onMiddleClick?.Invoke(this);
-    }
 }
 
 // Builds the UI objects of the game's screens (the inventory screen and the build HUD).

@@ -107,19 +107,16 @@ public class ItemDrop : MonoBehaviour
 public class Inventory
 {
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
-    private readonly string m_name;
     private readonly int m_width;
     private readonly int m_height;
     public Action m_onChanged;
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }
 
-    public string GetName() => m_name;
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
@@ -257,8 +254,6 @@ public class ObjectDB : MonoBehaviour
     }
 
     public GameObject GetItemPrefab(string name) => m_items.Find(p => p != null && p.name == name);
-
-    public GameObject GetItemPrefab(int hash) => m_items.Find(p => p != null && p.name.GetStableHashCode() == hash);
 }
 
 public class PieceTable : MonoBehaviour

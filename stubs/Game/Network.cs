@@ -57,14 +57,10 @@ public class ZDO
     public void Set(int hash, string value) => SetValue(hash, value ?? "");
     public void Set(int hash, int value) => SetValue(hash, value);
     public void Set(int hash, float value) => SetValue(hash, value);
-    public void Set(int hash, long value) => SetValue(hash, value);
-    public void Set(int hash, bool value) => SetValue(hash, value);
 
     public string GetString(int hash, string defaultValue = "") => Get(hash, defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => Get(hash, defaultValue);
-    public long GetLong(int hash, long defaultValue = 0L) => Get(hash, defaultValue);
-    public bool GetBool(int hash, bool defaultValue = false) => Get(hash, defaultValue);
 
     private void SetValue(int hash, object value)
     {
@@ -186,8 +182,6 @@ public class ZRoutedRpc
 
     public void Register(string name, Action<long> f) => m_functions.Add(name, (s, a) => f(s));
     public void Register<T>(string name, Action<long, T> f) => m_functions.Add(name, (s, a) => f(s, RpcTable.Arg<T>(a, 0)));
-    public void Register<T, U>(string name, Action<long, T, U> f) =>
-        m_functions.Add(name, (s, a) => f(s, RpcTable.Arg<T>(a, 0), RpcTable.Arg<U>(a, 1)));
 
     // Without a target the call goes to the server (this peer when it is the server or not connected).
     public void InvokeRoutedRPC(string methodName, params object[] parameters) =>
@@ -271,26 +265,10 @@ public class ZPackage
     public ZPackage(string base64) : this(Convert.FromBase64String(base64)) { }
 
     public void Write(int data) => m_writer.Write(data);
-    public void Write(long data) => m_writer.Write(data);
-    public void Write(float data) => m_writer.Write(data);
-    public void Write(bool data) => m_writer.Write(data);
     public void Write(string data) => m_writer.Write(data ?? "");
 
-    public void Write(byte[] data)
-    {
-        m_writer.Write(data.Length);
-        m_writer.Write(data);
-    }
-
-    public void Write(ZPackage pkg) => Write(pkg.GetArray());
-
     public int ReadInt() => m_reader.ReadInt32();
-    public long ReadLong() => m_reader.ReadInt64();
-    public float ReadSingle() => m_reader.ReadSingle();
-    public bool ReadBool() => m_reader.ReadBoolean();
     public string ReadString() => m_reader.ReadString();
-    public byte[] ReadByteArray() => m_reader.ReadBytes(m_reader.ReadInt32());
-    public ZPackage ReadPackage() => new ZPackage(ReadByteArray());
 
     public byte[] GetArray()
     {
@@ -300,6 +278,4 @@ public class ZPackage
 
     public string GetBase64() => Convert.ToBase64String(GetArray());
     public void SetPos(int pos) => m_stream.Position = pos;
-    public int GetPos() => (int)m_stream.Position;
-    public int Size() => (int)m_stream.Length;
 }

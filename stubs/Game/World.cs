@@ -29,8 +29,6 @@ public class ZoneSystem : MonoBehaviour
     private void Awake() => instance = this;
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key);
-    public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key);
-    public void RemoveGlobalKey(GlobalKeys key) => m_globalKeys.Remove(key);
 }
 
 // English only: "$token" becomes its text, unknown tokens stay as written; "$1", "$2"... take the given words.

@@ -1,6 +1,6 @@
 // Stand-in for the game's input layer (ZInput): named buttons and keys. Not the real game. Keys answer from
-// UnityEngine.Input (held with StandIn.HoldKey); buttons are the names the host holds with PressButton/ReleaseButton.
-// As with keys, a button counts as down (or up) in the frame it is pressed (released) and in the next frame step.
+// UnityEngine.Input (held with StandIn.HoldKey); buttons are the names the host holds with PressButton.
+// As with keys, a button counts as down in the frame it is pressed and in the next frame step.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -11,15 +11,10 @@ public class ZInput
     private static readonly Dictionary<string, int> s_downFrame = new Dictionary<string, int>();
     private static readonly Dictionary<string, int> s_upFrame = new Dictionary<string, int>();
 
-    // Host: the player presses or lets go of a button (e.g. "Use", "Inventory").
+    // Host: the player presses a button (e.g. "Use", "Inventory").
     public static void PressButton(string name)
     {
         if (s_held.Add(name)) s_downFrame[name] = Time.frameCount;
-    }
-
-    public static void ReleaseButton(string name)
-    {
-        if (s_held.Remove(name)) s_upFrame[name] = Time.frameCount;
     }
 
     public static void ReleaseAllButtons()

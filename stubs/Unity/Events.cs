@@ -7,7 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // Runtime listeners are not serialized, so an Instantiate copy starts with none (as in Unity).
     [Serializable]
@@ -15,9 +14,7 @@ namespace UnityEngine.Events
     {
         [NonSerialized] internal List<Delegate> m_Listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => m_Listeners.Clear();
         internal void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
-        internal void Remove(Delegate d) => m_Listeners.RemoveAll(l => l.Equals(d));
         internal Delegate[] Snapshot() => m_Listeners.ToArray();
     }
 
@@ -25,7 +22,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -37,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

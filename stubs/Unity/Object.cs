@@ -12,12 +12,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     internal sealed class NoCopyAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -50,8 +44,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID() => m_InstanceID;
-
         public override int GetHashCode() => m_InstanceID;
 
         public override bool Equals(object other)
@@ -75,35 +67,25 @@ namespace UnityEngine
 
         // Destroy acts at once in this stand-in (the real engine waits for the end of the frame).
         public static void Destroy(Object obj) => Lifecycle.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Lifecycle.Destroy(obj);
         public static void DestroyImmediate(Object obj) => Lifecycle.Destroy(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Lifecycle.Destroy(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, true, false, default, default);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, false, default, default);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
             Cloner.Clone(original, parent, instantiateInWorldSpace, false, default, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
             Cloner.Clone(original, null, true, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Clone(original, parent, true, true, position, rotation);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
 
         // Live objects of type T on active objects (components of inactive objects are left out), in creation order.
         public static T[] FindObjectsOfType<T>() where T : Object =>
             LiveObjects().OfType<T>().Where(o => o is Component c ? c.gameObject.activeInHierarchy
                 : o is not GameObject g || g.activeInHierarchy).ToArray();
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         internal static IEnumerable<Object> LiveObjects() => s_Live.Keys.OrderBy(k => k).Select(k => s_Live[k]).ToList();
 
@@ -132,18 +114,13 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -194,10 +171,8 @@ namespace UnityEngine
         internal GameObject(bool bare) { }
 
         public Transform transform => (Transform)m_Components[0];
-        public GameObject gameObject => this;
         public int layer { get => m_Layer; set => m_Layer = value; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
-        public bool CompareTag(string tag) => m_Tag == tag;
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -279,12 +254,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -309,7 +278,6 @@ namespace UnityEngine
             foreach (var child in go.transform.m_Children) Collect(child.m_GameObject, includeInactive, result);
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; t is not null; t = t.m_Parent)

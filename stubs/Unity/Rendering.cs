@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
@@ -13,17 +12,12 @@ namespace UnityEngine.Rendering
         OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, PlayStation3 = 3, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11,
         PlayStation4 = 13, XboxOne = 14, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21,
     }
-
-    public enum IndexFormat { UInt16, UInt32 }
-
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum LightType { Spot, Directional, Point }
@@ -34,15 +28,11 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] m_Vertices = new Vector3[0], m_Normals = new Vector3[0];
-        private Vector2[] m_UV = new Vector2[0];
-        private Color[] m_Colors = new Color[0];
         private List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         private Bounds m_Bounds;
 
         public Mesh() { }
 
-        public IndexFormat indexFormat { get; set; }
-        public int vertexCount => m_Vertices.Length;
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
         public Vector3[] vertices
@@ -56,47 +46,11 @@ namespace UnityEngine
         }
 
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? new Color[0]).Clone(); }
 
         public int[] triangles
         {
             get => m_SubMeshes.SelectMany(t => t).ToArray();
             set => m_SubMeshes = new List<int[]> { (int[])(value ?? new int[0]).Clone() };
-        }
-
-        public int subMeshCount
-        {
-            get => m_SubMeshes.Count;
-            set
-            {
-                while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
-                if (value >= 1 && m_SubMeshes.Count > value) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value);
-            }
-        }
-
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => SetSub(submesh, (int[])tris.Clone());
-        public void SetTriangles(List<int> tris, int submesh) => SetSub(submesh, tris.ToArray());
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-
-        private void SetSub(int submesh, int[] tris)
-        {
-            if (submesh >= subMeshCount) subMeshCount = submesh + 1;
-            m_SubMeshes[submesh] = tris;
-        }
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Normals = new Vector3[0];
-            m_UV = new Vector2[0];
-            m_Colors = new Color[0];
-            m_SubMeshes = new List<int[]> { new int[0] };
-            m_Bounds = default;
         }
 
         public void RecalculateBounds()
@@ -121,8 +75,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             m_Normals = n;
         }
-
-        public void RecalculateTangents() { }
     }
 
     public class Shader : Object
@@ -168,9 +120,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-        public string[] shaderKeywords { get => m_Keywords.ToArray(); set { m_Keywords.Clear(); m_Keywords.UnionWith(value); } }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public bool HasProperty(int nameID) => m_Props.ContainsKey(nameID);
@@ -178,32 +128,21 @@ namespace UnityEngine
 
         public void SetFloat(int nameID, float value) => m_Props[nameID] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => m_Props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(int nameID, Color value) => m_Props[nameID] = value;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => m_Props.TryGetValue(nameID, out var v) && v is Color c ? c : default;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void SetTexture(int nameID, Texture value) => m_Props[nameID] = value;
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public Texture GetTexture(int nameID) => m_Props.TryGetValue(nameID, out var v) ? v as Texture : null;
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 
     public class Texture : Object
     {
         protected int m_Width, m_Height;
 
-        public virtual int width { get => m_Width; set => m_Width = value; }
-        public virtual int height { get => m_Height; set => m_Height = value; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public sealed class Texture2D : Texture
@@ -238,7 +177,6 @@ namespace UnityEngine
             }
         }
 
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
         public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
 
         public void SetPixels(Color[] colors)
@@ -247,17 +185,12 @@ namespace UnityEngine
             m_Pixels = (Color[])colors.Clone();
         }
 
-        public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
-        public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color;
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         // Copies from RenderTexture.active (whose pixels are only ever its clear colour); none active reads black.
         public void ReadPixels(Rect source, int destX, int destY)
@@ -295,7 +228,6 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
 
-        public bool Create() => true;
         public void Release() { }
 
         internal Color PixelAt(int x, int y) =>
@@ -344,9 +276,6 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -359,29 +288,6 @@ namespace UnityEngine
         }
 
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
-
-        // Like Unity, the first read gives this renderer its own copies of the materials.
-        [NoCopy] private bool m_Instanced;
-
-        public Material material
-        {
-            get { Instance(); return sharedMaterial; }
-            set { sharedMaterial = value; m_Instanced = true; }
-        }
-
-        public Material[] materials
-        {
-            get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; m_Instanced = true; }
-        }
-
-        private void Instance()
-        {
-            if (m_Instanced) return;
-            m_Instanced = true;
-            for (int i = 0; i < m_Materials.Length; i++)
-                if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
-        }
 
         // The local bounds (mesh or sprite) carried to world space; without any, a point at the position.
         public Bounds bounds
@@ -429,33 +335,16 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-    }
+    public class Collider : Component { }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
     }
 
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-    }
-
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 velocity { get; set; }
-    }
+    public class Rigidbody : Component { }
 
     public sealed class Camera : Behaviour
     {
@@ -465,11 +354,7 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }
-
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 
         // Nothing is drawn; a solid-colour clear fills the target with the background colour.
         public void Render()
@@ -482,8 +367,6 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
         public int cullingMask { get; set; } = -1;
     }
 }

@@ -31,8 +31,6 @@ namespace TMPro
         public static int ID_OutlineWidth = Shader.PropertyToID("_OutlineWidth");
         public static int ID_OutlineColor = Shader.PropertyToID("_OutlineColor");
         public static int ID_FaceDilate = Shader.PropertyToID("_FaceDilate");
-        public static int ID_FaceColor = Shader.PropertyToID("_FaceColor");
-        public static int ID_MainTex = Shader.PropertyToID("_MainTex");
     }
 
     public abstract class TMP_Asset : ScriptableObject
@@ -71,8 +69,6 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
         public TextOverflowModes overflowMode { get; set; }
-        public bool richText { get; set; } = true;
-        public Vector4 margin { get; set; }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -110,7 +106,6 @@ namespace TMPro
         public Color caretColor { get; set; } = new Color(0.196f, 0.196f, 0.196f, 1f);
         public bool customCaretColor { get; set; }
         public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
-        public bool readOnly { get; set; }
 
         // Focus is the host's to give: ActivateInputField focuses, DeactivateInputField clears.
         [NoCopy] private bool m_Focused;
@@ -119,7 +114,6 @@ namespace TMPro
         public void DeactivateInputField(bool clearSelection = false) => m_Focused = false;
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         private void SetText(string value, bool notify)
         {

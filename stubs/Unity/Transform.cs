@@ -18,7 +18,6 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value.Normalized(); }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -32,14 +31,10 @@ namespace UnityEngine
             set => localRotation = m_Parent is null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
         // Approximate like Unity's: the product of the local scales up the chain.
         public Vector3 lossyScale => m_Parent is null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -52,10 +47,7 @@ namespace UnityEngine
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
 
@@ -71,8 +63,6 @@ namespace UnityEngine
 
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -128,19 +118,6 @@ namespace UnityEngine
                 if (ReferenceEquals(t, parent)) return true;
             return false;
         }
-
-        public int GetSiblingIndex() => m_Parent is null ? 0 : m_Parent.m_Children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent is null) return;
-            var list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         // By index, like Unity: children removed during the walk shift the rest.
         public IEnumerator GetEnumerator()
@@ -219,17 +196,6 @@ namespace UnityEngine
                 m_AnchoredPosition = new Vector2(value.x, value.y) - AnchorReference;
                 m_LocalPosition = new Vector3(0f, 0f, value.z);
             }
-        }
-
-        public enum Axis { Horizontal, Vertical }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var parentSize = Vector2.Scale(ParentRect.size, m_AnchorMax - m_AnchorMin);
-            var sd = m_SizeDelta;
-            if (axis == Axis.Horizontal) sd.x = size - parentSize.x;
-            else sd.y = size - parentSize.y;
-            m_SizeDelta = sd;
         }
     }
 

@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : UIBehaviour
@@ -18,11 +17,7 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
     }
 
-    public abstract class AbstractEventData
-    {
-        public bool used { get; private set; }
-        public void Use() => used = true;
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {
@@ -31,23 +26,15 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public InputButton button { get; set; }
         public Camera pressEventCamera { get; set; }
     }
 
     public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -61,14 +48,10 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -76,9 +59,6 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public bool preserveAspect { get; set; }
-        private float m_FillAmount = 1f;
     }
 
     [Serializable]
@@ -111,8 +91,6 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
-        public virtual bool IsInteractable() => interactable;
-
         // As in uGUI, the graphic on the same object becomes the target when none was given.
         protected override void Awake()
         {
@@ -120,17 +98,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke();
-        }
     }
 
     public class Scrollbar : Selectable
@@ -140,12 +113,11 @@ namespace UnityEngine.UI
         [Serializable]
         public class ScrollEvent : UnityEvent<float> { }
 
-        private float m_Value, m_Size = 0.2f;
+        private float m_Value;
 
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
 
         public float value
         {
@@ -166,7 +138,7 @@ namespace UnityEngine.UI
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 
-        private float m_Vertical = 1f, m_Horizontal;
+        private float m_Vertical = 1f;
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
@@ -175,9 +147,7 @@ namespace UnityEngine.UI
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public bool inertia { get; set; } = true;
         public float scrollSensitivity { get; set; } = 1f;
-        public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 
         // 1 is the top, 0 the bottom; a vertical scrollbar follows.
@@ -188,16 +158,6 @@ namespace UnityEngine.UI
             {
                 m_Vertical = Mathf.Clamp01(value);
                 if (verticalScrollbar != null) verticalScrollbar.value = m_Vertical;
-            }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get => m_Horizontal;
-            set
-            {
-                m_Horizontal = Mathf.Clamp01(value);
-                if (horizontalScrollbar != null) horizontalScrollbar.value = m_Horizontal;
             }
         }
     }
@@ -228,7 +188,6 @@ namespace UnityEngine.UI
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
 
-        public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
     }
 
@@ -238,7 +197,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public class Outline : Shadow { }
