@@ -58,11 +58,6 @@ public class CookingStation : MonoBehaviour
             user.Message(MessageHud.MessageType.Center, "$msg_nocookitems");
             return false;
         }
-        if (!IsItemAllowed(item))
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_cantcook");
-            return false;
-        }
         if (IsStationFull())
         {
             user.Message(MessageHud.MessageType.Center, "$msg_nocookroom");
@@ -85,7 +80,7 @@ public class CookingStation : MonoBehaviour
         if (!m_nview.IsOwner()) return;
         for (int i = 0; i < m_slots.Length; i++)
         {
-            ItemConversion done = m_conversion.Find(c => c.m_to != null && c.m_to.gameObject.name == GetSlot(i));
+            ItemConversion done = DoneConversion(i);
             if (done == null) continue;
             SetSlot(i, "", 0f);
             ItemDrop.ItemData item = done.m_to.m_itemData.Clone();
@@ -98,9 +93,13 @@ public class CookingStation : MonoBehaviour
     private bool HaveDoneItem()
     {
         for (int i = 0; i < m_slots.Length; i++)
-            if (GetSlot(i) != "" && m_conversion.Exists(c => c.m_to != null && c.m_to.gameObject.name == GetSlot(i))) return true;
+            if (DoneConversion(i) != null) return true;
         return false;
     }
+
+    // The conversion whose product the slot holds (null: empty or still raw).
+    private ItemConversion DoneConversion(int slot) =>
+        m_conversion.Find(c => c.m_to != null && c.m_to.gameObject.name == GetSlot(slot));
 
     private bool IsStationFull() => GetFreeSlot() < 0;
 

@@ -113,7 +113,7 @@ public class Fermenter : MonoBehaviour
     private void RPC_Tap(long sender)
     {
         if (!m_nview.IsOwner() || GetStatus() != Status.Ready) return;
-        ItemConversion conversion = m_conversion.Find(c => c.m_from != null && c.m_from.gameObject.name == GetContent());
+        ItemConversion conversion = ContentConversion();
         m_nview.GetZDO().Set(s_content, "");
         if (conversion?.m_to == null) return;
         ItemDrop.ItemData item = conversion.m_to.m_itemData.Clone();
@@ -130,9 +130,11 @@ public class Fermenter : MonoBehaviour
 
     private string GetContent() => m_nview.GetZDO().GetString(s_content);
 
+    private ItemConversion ContentConversion() => m_conversion.Find(c => c.m_from != null && c.m_from.gameObject.name == GetContent());
+
     private string ContentName()
     {
-        ItemConversion conversion = m_conversion.Find(c => c.m_from != null && c.m_from.gameObject.name == GetContent());
+        ItemConversion conversion = ContentConversion();
         return conversion != null ? conversion.m_from.m_itemData.m_shared.m_name : GetContent();
     }
 

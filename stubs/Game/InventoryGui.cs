@@ -234,7 +234,7 @@ public class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateRecipe(Player player, float dt)
     {
-        int quality = m_craftUpgradeItem != null ? m_craftUpgradeItem.m_quality + 1 : 1;
+        int quality = CraftQuality();
         SetupRequirementList(quality, player, true);
         m_craftButton.interactable = m_craftRecipe != null && player.HaveRequirements(m_craftRecipe, false, quality, CraftMultiplier());
         if (m_craftTimer < 0f) return;
@@ -293,8 +293,7 @@ public class InventoryGui : MonoBehaviour
     {
         Player player = Player.m_localPlayer;
         if (player == null || m_craftRecipe == null || m_craftTimer >= 0f) return;
-        int quality = m_craftUpgradeItem != null ? m_craftUpgradeItem.m_quality + 1 : 1;
-        if (player.HaveRequirements(m_craftRecipe, false, quality, CraftMultiplier())) m_craftTimer = 0f;
+        if (player.HaveRequirements(m_craftRecipe, false, CraftQuality(), CraftMultiplier())) m_craftTimer = 0f;
     }
 
     // Pays for the selected recipe (one ingredient of a one-of recipe, else every requirement) and adds the
@@ -303,7 +302,7 @@ public class InventoryGui : MonoBehaviour
     public void DoCrafting(Player player)
     {
         if (m_craftRecipe?.m_item == null) return;
-        int quality = m_craftUpgradeItem != null ? m_craftUpgradeItem.m_quality + 1 : 1;
+        int quality = CraftQuality();
         int multiplier = CraftMultiplier();
         Inventory inventory = player.GetInventory();
         if (!player.HaveRequirements(m_craftRecipe, false, quality, multiplier)) return;
@@ -332,6 +331,9 @@ public class InventoryGui : MonoBehaviour
     }
 
     private int CraftMultiplier() => m_multiCrafting ? m_multiCraftAmount : 1;
+
+    // An upgrade makes the next quality; a new item is made at quality 1.
+    private int CraftQuality() => m_craftUpgradeItem != null ? m_craftUpgradeItem.m_quality + 1 : 1;
 
     private static ItemDrop.ItemData FindUpgradeItem(Player player, Recipe recipe) =>
         player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_shared.m_name == recipe.m_item.m_itemData.m_shared.m_name);

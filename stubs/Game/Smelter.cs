@@ -1,5 +1,5 @@
 // Stand-in for the game's Smelter (smelter, blast furnace, charcoal kiln). Not the real game; the plainest form:
-// fuel and the ore queue live in the ZDO and change only through the smelter's own RPCs; its owner turns one queued
+// fuel and the ore queue live in the ZDO and are filled only through the smelter's own RPCs; its owner turns one queued
 // ore into one product every m_secPerProduct seconds while there is fuel (a kiln, m_maxFuel 0, needs none) and drops
 // the product beside the smelter.
 using System;
@@ -88,7 +88,7 @@ public class Smelter : MonoBehaviour
             return false;
         }
         ItemConversion conversion = GetItemConversion(item);
-        if (conversion == null || !IsItemAllowed(conversion.m_from.gameObject.name))
+        if (conversion == null)
         {
             user.Message(MessageHud.MessageType.Center, "$msg_wontwork");
             return false;
@@ -172,7 +172,7 @@ public class Smelter : MonoBehaviour
 
     private int GetQueueSize() => m_nview.GetZDO().GetInt(s_queued);
 
-    private string GetQueuedOre() => GetQueueSize() == 0 ? "" : m_nview.GetZDO().GetString("item0".GetStableHashCode());
+    private string GetQueuedOre() => m_nview.GetZDO().GetString("item0".GetStableHashCode());
 
     private void SetAnimation(bool active)
     {

@@ -1,40 +1,29 @@
 // Stand-in for the game's input layer (ZInput): named buttons and keys. Not the real game. Keys answer from
 // UnityEngine.Input (held with StandIn.HoldKey); buttons are the names the host holds with PressButton.
-// As with keys, a button counts as down in the frame it is pressed and in the next frame step.
+// As with keys, a button counts as down in the frame it is pressed and in the next frame step. The host lets go of
+// buttons only all at once, between runs (ReleaseAllButtons), so no button is ever seen going up.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class ZInput
 {
-    private static readonly HashSet<string> s_held = new HashSet<string>();
-    private static readonly Dictionary<string, int> s_downFrame = new Dictionary<string, int>();
-    private static readonly Dictionary<string, int> s_upFrame = new Dictionary<string, int>();
+    // The held buttons, each with the frame it was pressed in.
+    private static readonly Dictionary<string, int> s_pressedFrame = new Dictionary<string, int>();
 
     // Host: the player presses a button (e.g. "Use", "Inventory").
-    public static void PressButton(string name)
-    {
-        if (s_held.Add(name)) s_downFrame[name] = Time.frameCount;
-    }
+    public static void PressButton(string name) => s_pressedFrame.TryAdd(name, Time.frameCount);
 
-    public static void ReleaseAllButtons()
-    {
-        s_held.Clear();
-        s_downFrame.Clear();
-        s_upFrame.Clear();
-    }
-
-    private static bool ThisFrame(Dictionary<string, int> frames, string name) =>
-        frames.TryGetValue(name, out int frame) && Time.frameCount <= frame + 1;
+    public static void ReleaseAllButtons() => s_pressedFrame.Clear();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool GetButtonDown(string name) => s_held.Contains(name) && ThisFrame(s_downFrame, name);
+    public static bool GetButtonDown(string name) => s_pressedFrame.TryGetValue(name, out int frame) && Time.frameCount <= frame + 1;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool GetButtonUp(string name) => !s_held.Contains(name) && ThisFrame(s_upFrame, name);
+    public static bool GetButtonUp(string name) => false;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool GetButton(string name) => s_held.Contains(name);
+    public static bool GetButton(string name) => s_pressedFrame.ContainsKey(name);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => Input.GetKeyDown(key);

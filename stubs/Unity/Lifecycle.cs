@@ -152,7 +152,7 @@ namespace UnityEngine
     }
 
     // Instantiate: copies a GameObject hierarchy with every component, then points references that lead into the
-    // original hierarchy at the copy's counterparts.
+    // original hierarchy at the copy's counterparts. Assets (materials, textures...) are not instantiated here.
     internal static class Cloner
     {
         private sealed class RefComparer : IEqualityComparer<object>
@@ -168,8 +168,8 @@ namespace UnityEngine
         {
             if (original is null || original.m_Destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
-            var srcGo = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcGo is null) return CloneAsset(original);
+            var srcGo = original as GameObject ?? (original as Component)?.gameObject
+                ?? throw new NotSupportedException("Only GameObjects and components are instantiated here.");
 
             var map = new Dictionary<object, object>(new RefComparer());
             var pairs = new List<(Object, Object)>();
@@ -211,19 +211,6 @@ namespace UnityEngine
             }
             foreach (var child in src.transform.m_Children) CopyTree(child.m_GameObject, go.transform, map, pairs);
             return go;
-        }
-
-        private static Object CloneAsset(Object original)
-        {
-            Object copy;
-            if (original is Material m) copy = new Material(m);
-            else
-            {
-                copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<object, object>(new RefComparer()), 0);
-            }
-            copy.name = original.name + "(Clone)";
-            return copy;
         }
 
         private static FieldInfo[] Fields(Type type)

@@ -150,8 +150,6 @@ namespace UnityEngine
         private static Texture2D s_White;
         private Color[] m_Pixels;
 
-        private Texture2D() { }
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -210,10 +208,6 @@ namespace UnityEngine
     {
         private Color[] m_Pixels;
 
-        private RenderTexture() { }
-
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             m_Width = width;
@@ -231,11 +225,10 @@ namespace UnityEngine
         public void Release() { }
 
         internal Color PixelAt(int x, int y) =>
-            x >= 0 && y >= 0 && x < m_Width && y < m_Height && m_Pixels != null ? m_Pixels[y * m_Width + x] : Color.clear;
+            x >= 0 && y >= 0 && x < m_Width && y < m_Height ? m_Pixels[y * m_Width + x] : Color.clear;
 
         internal void Clear(Color color)
         {
-            if (m_Pixels == null) return;
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = color;
         }
     }

@@ -60,7 +60,7 @@ namespace TMPro
             }
         }
 
-        public Material fontSharedMaterial { get => m_SharedMaterial != null ? m_SharedMaterial : m_Font?.material; set => m_SharedMaterial = value; }
+        public Material fontSharedMaterial { get => m_SharedMaterial; set => m_SharedMaterial = value; }
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
@@ -76,14 +76,8 @@ namespace TMPro
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
-        public Renderer renderer
-        {
-            get
-            {
-                var r = GetComponent<Renderer>();
-                return r != null ? r : gameObject.AddComponent<MeshRenderer>();
-            }
-        }
+        // [RequireComponent] gives every TextMeshPro its MeshRenderer.
+        public Renderer renderer => GetComponent<Renderer>();
     }
 
     public class TMP_InputField : Selectable
@@ -113,16 +107,18 @@ namespace TMPro
         public void ActivateInputField() => m_Focused = true;
         public void DeactivateInputField(bool clearSelection = false) => m_Focused = false;
 
-        public string text { get => m_Text; set => SetText(value, true); }
-
-        private void SetText(string value, bool notify)
+        public string text
         {
-            value ??= "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-            if (value == m_Text) return;
-            m_Text = value;
-            if (textComponent != null) textComponent.text = value;
-            if (notify) onValueChanged.Invoke(value);
+            get => m_Text;
+            set
+            {
+                value ??= "";
+                if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+                if (value == m_Text) return;
+                m_Text = value;
+                if (textComponent != null) textComponent.text = value;
+                onValueChanged.Invoke(value);
+            }
         }
 
         public TMP_FontAsset fontAsset
