@@ -20,6 +20,13 @@ namespace ArcadeDrawers.Tests
 
         private static ZDO Zdo(Drawer drawer) => drawer.GetComponent<ZNetView>().GetZDO();
 
+        // Peer 2 says hello with this version and owns the drawer.
+        private static void OwnedByPeerWithTheMod(Drawer drawer)
+        {
+            ZRoutedRpc.instance.Deliver(2L, "arcade_drawers_hello", ArcadeDrawersPlugin.PluginVersion);
+            Zdo(drawer).SetOwner(2L);
+        }
+
         // Tests that play another peer switch the session id; the next test starts as peer 1 again.
         public override void Dispose()
         {
@@ -155,8 +162,7 @@ namespace ArcadeDrawers.Tests
             var drawer = PlaceDrawer();
             Fill(drawer, 0, "Wood", 100);
             var view = drawer.GetComponent<ZNetView>();
-            ZRoutedRpc.instance.Deliver(2L, "arcade_drawers_hello", "1.0.8");
-            Zdo(drawer).SetOwner(2L);
+            OwnedByPeerWithTheMod(drawer);
 
             Assert.True(Slot(drawer, 0).Interact(Player, false, false));
             var change = Assert.Single(view.Sent);
@@ -248,8 +254,7 @@ namespace ArcadeDrawers.Tests
             var drawer = PlaceDrawer();
             Fill(drawer, 0, "Wood", 1000);
             var view = drawer.GetComponent<ZNetView>();
-            ZRoutedRpc.instance.Deliver(2L, "arcade_drawers_hello", "1.0.8");
-            Zdo(drawer).SetOwner(2L);
+            OwnedByPeerWithTheMod(drawer);
             Give("Wood", 150);
             Assert.True(Slot(drawer, 0).Interact(Player, false, true));
             var change = Assert.Single(view.Sent);
