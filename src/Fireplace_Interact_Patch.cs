@@ -21,7 +21,8 @@ namespace ArcadeDrawers
             if (hold)
             {
                 // Held use repeats at the fireplace's own interval, read from its private last-use
-                // time, so holding does not add fuel every frame.
+                // time (set below when the patch takes the use over, as the game's own method does),
+                // so holding does not add fuel every frame.
                 if (__instance.m_holdRepeatInterval <= 0f) return true;
                 float lastUseTime = Traverse.Create(__instance).Field("m_lastUseTime").GetValue<float>();
                 if (Time.time - lastUseTime < __instance.m_holdRepeatInterval) return true;
@@ -46,6 +47,7 @@ namespace ArcadeDrawers
             if (space <= 0)
             {
                 user.Message(MessageHud.MessageType.Center, Localization.instance.Localize("$msg_cantaddmore", fuelName), 0, null, false);
+                Traverse.Create(__instance).Field("m_lastUseTime").SetValue(Time.time);
                 __result = false;
                 return false;
             }
@@ -77,6 +79,7 @@ namespace ArcadeDrawers
             // Each unit of fuel is one RPC call.
             for (int i = 0; i < total; i++)
                 nview.InvokeRPC("RPC_AddFuel");
+            Traverse.Create(__instance).Field("m_lastUseTime").SetValue(Time.time);
             __result = true;
             return false;
         }

@@ -217,9 +217,21 @@ namespace ArcadeDrawers.Tests
             Assert.True(fire.Interact(Player, false, false));
             Assert.Equal((1f, 29), (Fuel(fire), drawer.GetCount(0)));
 
+            // Held, the use repeats at the fire's interval (0.2 s), not every frame.
+            for (int frame = 0; frame < 5; frame++)
+            {
+                StandIn.Step();
+                fire.Interact(Player, true, false);
+            }
+            Assert.Equal(29, drawer.GetCount(0));
+            StandIn.Step(0.2f);
+            Assert.True(fire.Interact(Player, true, false));
+            Assert.False(fire.Interact(Player, true, false));
+            Assert.Equal(28, drawer.GetCount(0));
+
             Shift();
             Assert.True(fire.Interact(Player, false, false));
-            Assert.Equal((10f, 20), (Fuel(fire), drawer.GetCount(0)));
+            Assert.Equal((10f, 19), (Fuel(fire), drawer.GetCount(0)));
 
             Assert.False(fire.Interact(Player, false, false));
             Assert.StartsWith("Can't add more", Player.Messages[^1]);
