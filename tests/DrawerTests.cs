@@ -81,7 +81,7 @@ namespace ArcadeDrawers.Tests
         }
 
         [Fact]
-        public void Take_MovesAStack_OneWithTheKey_NothingWhenTheInventoryIsFull()
+        public void Take_MovesAStack_OneWithTheKey_WhatFits_NothingWhenTheInventoryIsFull()
         {
             var drawer = PlaceDrawer();
             Fill(drawer, 0, "Wood", 120);
@@ -98,11 +98,16 @@ namespace ArcadeDrawers.Tests
             Assert.Equal(51, Held(Wood));
 
             Player.GetInventory().RemoveItem(Wood, 51);
+            Give("Wood", 30);
             FillInventory();
+            Assert.True(Slot(drawer, 0).Interact(Player, false, false));
+            Assert.Equal(49, drawer.GetCount(0));
+            Assert.Equal(50, Held(Wood));
+
             Assert.False(Slot(drawer, 0).Interact(Player, false, false));
             Assert.Equal("Inventory full", LastMessage);
-            Assert.Equal(69, drawer.GetCount(0));
-            Assert.Equal(0, Held(Wood));
+            Assert.Equal(49, drawer.GetCount(0));
+            Assert.Equal(50, Held(Wood));
         }
 
         [Fact]
@@ -150,6 +155,11 @@ namespace ArcadeDrawers.Tests
             Assert.Equal("Unequip it first", LastMessage);
             Assert.True(Slot(drawer, 0).UseItem(Player, Give("Club", 1)));
             Assert.Equal("Drawers only take stackable items", LastMessage);
+            ModConfig.Blacklist.Value = "Coins, Resin";
+            resin.m_equipped = false;
+            Assert.True(Slot(drawer, 0).UseItem(Player, resin));
+            Assert.Equal("Drawers only take stackable items", LastMessage);
+            Assert.Equal(5, Held("$item_resin"));
             Assert.True(Slot(drawer, 1).UseItem(Player, Give("Stone", 5)));
             Assert.Equal("This drawer holds something else", LastMessage);
             Assert.True(drawer.IsFree(0));

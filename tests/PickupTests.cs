@@ -20,16 +20,19 @@ namespace ArcadeDrawers.Tests
         }
 
         [Fact]
-        public void GroundWood_NearADrawerHoldingWood_GoesIntoIt()
+        public void GroundWood_NearADrawerHoldingWood_GoesIntoIt_BeyondTheRangeStays()
         {
+            ModConfig.PickupRange.Value = 5f;
             var drawer = PlaceDrawer();
             Fill(drawer, 0, "Wood", 10);
             var wood = Drop("Wood", 30, 3f);
+            var far = Drop("Wood", 20, 8f);
 
             WaitInterval();
 
             Assert.True(wood == null);
             Assert.Equal(40, drawer.GetCount(0));
+            Assert.Equal(20, far.m_itemData.m_stack);
         }
 
         [Fact]

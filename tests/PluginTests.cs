@@ -32,12 +32,17 @@ namespace ArcadeDrawers.Tests
         }
 
         [Fact]
-        public void Unload_RemovesEveryPatch()
+        public void Unload_RemovesEveryPatch_AndStopsTheFileWatcher()
         {
-            UnityEngine.Object.Destroy(World.Plugin.gameObject);
+            var plugin = World.Plugin;
+            UnityEngine.Object.Destroy(plugin.gameObject);
 
             Assert.Empty(AppliedPatchClasses());
             Assert.Empty(Harmony.GetPatchInfo(AccessTools.Method(typeof(ZNetScene), "Awake")).Owners);
+
+            File.AppendAllText(ConfigFile, Environment.NewLine);
+            System.Threading.Thread.Sleep(300);
+            Assert.False(Traverse.Create(plugin).Field<bool>("_configChanged").Value);
         }
     }
 }
