@@ -198,8 +198,15 @@ namespace ArcadeDrawers
                 _serverValues = null;
                 ModConfig.File.SaveOnConfigSet = true;
                 // Reloading from disk replaces the server values that were never saved to the
-                // player's file.
+                // player's file; the local-only settings keep what the player set meanwhile, and
+                // setting them again saves them.
+                var local = ModConfig.File.Keys.Where(ModConfig.IsLocalOnly)
+                    .ToDictionary(d => d, d => ModConfig.File[d].GetSerializedValue());
                 ModConfig.File.Reload();
+                foreach (var pair in local)
+                {
+                    ModConfig.File[pair.Key].SetSerializedValue(pair.Value);
+                }
                 DrawerPrefabs.TryFinalize();
                 DrawerNetwork.Invalidate();
                 ArcadeDrawersPlugin.Log.LogInfo("Left the server: ArcadeDrawers uses your own settings again.");

@@ -212,8 +212,9 @@ public class Drawer : MonoBehaviour
 			return false;
 		}
 
+		// Null data matches any; other data must be the slot's own, so stacks with other data never merge.
 		var held = GetItem(slot);
-		if (string.IsNullOrEmpty(held))
+		if (string.IsNullOrEmpty(held) || (data != null && data != GetData(slot)))
 		{
 			return false;
 		}

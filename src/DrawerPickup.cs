@@ -59,9 +59,6 @@ internal sealed class DrawerPickup : MonoBehaviour
         if (Drop == null || Drop.IsPiece()) return;
         var View = Drop.GetComponent<ZNetView>();
         if (View == null || !View.IsValid()) return;
-        // Ownership is taken before the stack is read and changed, so the later Destroy or Save
-        // acts as owner.
-        if (!View.IsOwner()) View.ClaimOwnership();
         Drop.Load();
         ItemDrop.ItemData Item = Drop.m_itemData;
         if (Item == null || Item.m_stack <= 0 || !ItemInfo.CanStore(Item)) return;
@@ -71,11 +68,14 @@ internal sealed class DrawerPickup : MonoBehaviour
         if (string.IsNullOrEmpty(Prefab)) Prefab = ItemInfo.CleanPrefabName(Drop.gameObject.name);
         // UseFree is false, so ground items go only into drawers that already hold them. Range is
         // measured from the drop itself.
-        int Moved = DrawerNetwork.Deposit(Prefab, string.Empty, Item.m_stack,
+        int Moved = DrawerNetwork.Deposit(Prefab, ItemInfo.DataKey(Item), Item.m_stack,
             Drop.transform.position, ModConfig.PickupRange.Value,
             false, Delivery.DropHere);
         if (Moved > 0)
         {
+            // Ownership is taken only for a drop that was stored, so the Destroy or Save below
+            // acts as owner.
+            if (!View.IsOwner()) View.ClaimOwnership();
             ArcadeDrawersPlugin.Log.LogInfo($"[ArcadeDrawers] Ground pickup stored {Moved}x '{Prefab}'!");
             // When the whole stack is stored, the networked object is destroyed.
             if (Moved >= Item.m_stack) View.Destroy();

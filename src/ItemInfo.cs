@@ -244,13 +244,14 @@ namespace ArcadeDrawers
         }
 
         /// <summary>
-        /// Matches by prefab name, case-insensitively, or by shared name.
+        /// Matches by prefab name, case-insensitively, or by shared name, and by the same data
+        /// unless data is null.
         /// </summary>
         internal static List<ItemDrop.ItemData> Matching(Inventory inventory, string prefabName, string data)
         {
             string cleanTarget = CleanPrefabName(prefabName);
             string targetShared = SharedName(cleanTarget);
-            return inventory.GetAllItems().Where(i => CanStore(i)
+            return inventory.GetAllItems().Where(i => CanStore(i) && (data == null || DataKey(i) == data)
                 && (string.Equals(CleanPrefabName(GetPrefabName(i)), cleanTarget, StringComparison.OrdinalIgnoreCase)
                     || (!string.IsNullOrEmpty(targetShared) && i.m_shared != null && i.m_shared.m_name == targetShared)))
                 .ToList();

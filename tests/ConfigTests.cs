@@ -136,8 +136,12 @@ namespace ArcadeDrawers.Tests
             Assert.Equal(100, WoodStacks.Value);
             Assert.Equal(100 * 50, PlaceDrawer().CapacityFor(ItemInfo.Get("Wood")));
             Assert.Equal(file, File.ReadAllText(ConfigFile));
+            ModConfig.LabelWidth.Value = 0.93f;
             Object.Destroy(Game.instance.GetComponent<ConfigSync>());
             Assert.Equal(24, WoodStacks.Value);
+            Assert.Equal(0.93f, ModConfig.LabelWidth.Value);
+            Assert.Contains("LabelWidth = 0.93", File.ReadAllText(ConfigFile));
+            Assert.Contains("Stacks = 24", File.ReadAllText(ConfigFile));
             Assert.Contains("[Info:ArcadeDrawers] Left the server: ArcadeDrawers uses your own settings again.", Log.Lines);
         }
 

@@ -164,6 +164,17 @@ namespace ArcadeDrawers.Tests
             Assert.Equal("This drawer holds something else", LastMessage);
             Assert.True(drawer.IsFree(0));
             Assert.Equal(40, drawer.GetCount(1));
+
+            // Wood with data of its own is not wood without: it neither joins it nor takes it along.
+            var marked = Give("Wood", 50);
+            marked.m_customData["crafter"] = "Ann";
+            Give("Wood", 20);
+            Assert.True(Slot(drawer, 1).UseItem(Player, marked));
+            Assert.Equal("This drawer holds something else", LastMessage);
+            Assert.True(Slot(drawer, 0).UseItem(Player, marked));
+            Assert.Equal((50, 40, 20), (drawer.GetCount(0), drawer.GetCount(1), Held(Wood)));
+            Assert.Equal("Ann", ItemInfo.ReadData(drawer.GetData(0))["crafter"]);
+            Assert.Equal("", drawer.GetData(1));
         }
 
         [Fact]

@@ -27,12 +27,15 @@ namespace ArcadeDrawers.Tests
             Fill(drawer, 0, "Wood", 10);
             var wood = Drop("Wood", 30, 3f);
             var far = Drop("Wood", 20, 8f);
+            var marked = Drop("Wood", 5, 2f);
+            marked.m_itemData.m_customData["crafter"] = "Ann";
 
             WaitInterval();
 
             Assert.True(wood == null);
             Assert.Equal(40, drawer.GetCount(0));
             Assert.Equal(20, far.m_itemData.m_stack);
+            Assert.Equal(5, marked.m_itemData.m_stack);
         }
 
         [Fact]
@@ -43,6 +46,7 @@ namespace ArcadeDrawers.Tests
             Fill(drawer, 0, "Wood", 40);
             var wood = Drop("Wood", 30, 3f);
             var stone = Drop("Stone", 5, -3f);
+            stone.GetComponent<ZNetView>().GetZDO().SetOwner(3L);
 
             WaitInterval();
 
@@ -52,6 +56,7 @@ namespace ArcadeDrawers.Tests
             Assert.Equal(20, wood.m_itemData.m_stack);
             Assert.Equal(20, wood.GetComponent<ZNetView>().GetZDO().GetInt(ZDOVars.s_stack));
             Assert.Equal(5, stone.m_itemData.m_stack);
+            Assert.Equal(3L, stone.GetComponent<ZNetView>().GetZDO().GetOwner());
         }
     }
 }

@@ -137,15 +137,20 @@ namespace ArcadeDrawers.Visuals
             // removed with its GameObject.
             foreach (var renderer in copy.GetComponentsInChildren<Renderer>(true))
             {
+                // A renderer below a GameObject dropped earlier in this loop is already gone.
+                if (renderer == null)
+                {
+                    continue;
+                }
                 var kept = renderer.sharedMaterials
                     .Where(m => m != null && !IsOverlay(m))
                     .ToArray();
 
                 // A renderer whose materials are all overlays or null would draw nothing, so its
-                // whole GameObject is dropped, children included.
+                // whole GameObject is dropped, children included; on the root only the renderer goes.
                 if (kept.Length == 0)
                 {
-                    Object.DestroyImmediate(renderer.gameObject);
+                    Object.DestroyImmediate(renderer.gameObject != copy ? renderer.gameObject : (Object)renderer);
                 }
                 else if (kept.Length != renderer.sharedMaterials.Length)
                 {
