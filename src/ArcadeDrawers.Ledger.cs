@@ -470,8 +470,8 @@ namespace ArcadeDrawers
                 if (ModConfig.StoreAllSkipsHotbar.Value && item.m_gridPos.y == 0) continue;  // row 0 = hotbar
 
                 var key = ItemInfo.DataKey(item);
-                // StoreAll passes UseFree: false, where StoreStack passes true.
-                var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, Center, ModConfig.LedgerRange.Value, UseFree: false, Overflow: Delivery.Return);
+                // StoreAll passes useFree: false, where StoreStack passes true.
+                var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, Center, ModConfig.LedgerRange.Value, useFree: false, overflow: Delivery.Return);
 
                 if (deposited > 0)
                 {
@@ -513,7 +513,7 @@ namespace ArcadeDrawers
             }
 
             var key = ItemInfo.DataKey(item);
-            var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, _instance.Center, ModConfig.LedgerRange.Value, UseFree: true, Overflow: Delivery.Return);
+            var deposited = DrawerNetwork.Deposit(item.m_dropPrefab.name, key, item.m_stack, _instance.Center, ModConfig.LedgerRange.Value, useFree: true, overflow: Delivery.Return);
             if (deposited <= 0)
             {
                 player.Message(MessageHud.MessageType.Center, Loc.T("MsgNoRoomDrawer"));
