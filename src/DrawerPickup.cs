@@ -34,57 +34,57 @@ internal sealed class DrawerPickup : MonoBehaviour
         _timer = ModConfig.PickupInterval.Value;
         if (!ModConfig.PickupEnabled.Value || Drawer.All.Count == 0
             || Player.m_localPlayer == null) return;
-        var Instances = InstancesField?.GetValue(null) as List<ItemDrop>;
-        if (Instances == null) return;
+        var instances = InstancesField?.GetValue(null) as List<ItemDrop>;
+        if (instances == null) return;
         // The loop runs over a copy, because storing can destroy drops and change the list during
         // iteration.
-        foreach (ItemDrop Drop in Instances.ToList())
+        foreach (ItemDrop drop in instances.ToList())
         {
             // Each drop is tried separately, so one failure does not stop the rest. Only the first
             // failure is logged.
-            try { TryStore(Drop); }
-            catch (Exception Ex)
+            try { TryStore(drop); }
+            catch (Exception ex)
             {
                 if (!_loggedError)
                 {
                     _loggedError = true;
-                    ArcadeDrawersPlugin.Log.LogError($"Pickup of '{(Drop != null ? Drop.name : "?")}' failed: {Ex}");
+                    ArcadeDrawersPlugin.Log.LogError($"Pickup of '{(drop != null ? drop.name : "?")}' failed: {ex}");
                 }
             }
         }
     }
 
-    private static void TryStore(ItemDrop Drop)
+    private static void TryStore(ItemDrop drop)
     {
-        if (Drop == null || Drop.IsPiece()) return;
-        var View = Drop.GetComponent<ZNetView>();
-        if (View == null || !View.IsValid()) return;
-        Drop.Load();
-        ItemDrop.ItemData Item = Drop.m_itemData;
-        if (Item == null || Item.m_stack <= 0 || !ItemInfo.CanStore(Item)) return;
+        if (drop == null || drop.IsPiece()) return;
+        var view = drop.GetComponent<ZNetView>();
+        if (view == null || !view.IsValid()) return;
+        drop.Load();
+        ItemDrop.ItemData item = drop.m_itemData;
+        if (item == null || item.m_stack <= 0 || !ItemInfo.CanStore(item)) return;
         // The stored name is the item's real prefab; the clean game object name
         // is the fallback for items where it cannot be found.
-        string Prefab = ItemInfo.GetPrefabName(Item);
-        if (string.IsNullOrEmpty(Prefab)) Prefab = ItemInfo.CleanPrefabName(Drop.gameObject.name);
-        // UseFree is false, so ground items go only into drawers that already hold them. Range is
+        string prefab = ItemInfo.GetPrefabName(item);
+        if (string.IsNullOrEmpty(prefab)) prefab = ItemInfo.CleanPrefabName(drop.gameObject.name);
+        // useFree is false, so ground items go only into drawers that already hold them. Range is
         // measured from the drop itself.
-        int Moved = DrawerNetwork.Deposit(Prefab, ItemInfo.DataKey(Item), Item.m_stack,
-            Drop.transform.position, ModConfig.PickupRange.Value,
+        int moved = DrawerNetwork.Deposit(prefab, ItemInfo.DataKey(item), item.m_stack,
+            drop.transform.position, ModConfig.PickupRange.Value,
             false, Delivery.DropHere);
-        if (Moved > 0)
+        if (moved > 0)
         {
             // Ownership is taken only for a drop that was stored, so the Destroy or Save below
             // acts as owner.
-            if (!View.IsOwner()) View.ClaimOwnership();
-            ArcadeDrawersPlugin.Log.LogInfo($"[ArcadeDrawers] Ground pickup stored {Moved}x '{Prefab}'!");
+            if (!view.IsOwner()) view.ClaimOwnership();
+            ArcadeDrawersPlugin.Log.LogInfo($"[ArcadeDrawers] Ground pickup stored {moved}x '{prefab}'!");
             // When the whole stack is stored, the networked object is destroyed.
-            if (Moved >= Item.m_stack) View.Destroy();
+            if (moved >= item.m_stack) view.Destroy();
             else
             {
                 // Partial deposit: shrink the stack and save it so the change
                 // reaches all clients.
-                Item.m_stack -= Moved;
-                SaveMethod?.Invoke(Drop, null);
+                item.m_stack -= moved;
+                SaveMethod?.Invoke(drop, null);
             }
         }
     }
