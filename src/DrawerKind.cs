@@ -20,10 +20,10 @@ internal sealed class DrawerKind
     /// </summary>
     internal static DrawerKind[] All()
     {
-        var List = new List<DrawerKind>();
-        foreach (TierDef Tier in TierDef.All)
-        foreach (LayoutDef Layout in LayoutDef.All)
-            List.Add(new DrawerKind { Tier = Tier, Layout = Layout });
-        return List.ToArray();
+        var list = new List<DrawerKind>();
+        foreach (TierDef tier in TierDef.All)
+        foreach (LayoutDef layout in LayoutDef.All)
+            list.Add(new DrawerKind { Tier = tier, Layout = layout });
+        return list.ToArray();
     }
 }
