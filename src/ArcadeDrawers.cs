@@ -209,7 +209,7 @@ namespace ArcadeDrawers
 			// A wrong item is refused here instead of being passed on.
 			if (item != null && item.m_shared.m_name != fuelName)
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_wrongitem");
+				user.Message(MessageHud.MessageType.Center, "$msg_wrongitem");
 				__result = false;
 				return false;
 			}
@@ -224,7 +224,7 @@ namespace ArcadeDrawers
 			int space = Mathf.FloorToInt(__instance.m_maxFuel - fuel);
 			if (space <= 0)
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_itsfull");
+				user.Message(MessageHud.MessageType.Center, "$msg_itsfull");
 				__result = false;
 				return false;
 			}
@@ -244,7 +244,7 @@ namespace ArcadeDrawers
 			int added = fromInventory + fromDrawers;
 			if (added > 0)
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_added " + fuelName + (added > 1 ? " x" + added : ""));
+				user.Message(MessageHud.MessageType.Center, "$msg_added " + fuelName + (added > 1 ? " x" + added : ""));
 				// One RPC per unit, since each call adds a single piece.
 				for (int i = 0; i < added; i++) netView.InvokeRPC("RPC_AddFuel");
 				__result = true;
@@ -267,8 +267,7 @@ namespace ArcadeDrawers
 			if (player == null || player != Player.m_localPlayer || netView == null || !netView.IsValid()) return true;
 
 			var smelter = Traverse.Create(__instance);
-			const KeyCode modifier = KeyCode.LeftShift;
-			bool holdingModifier = Input.GetKey(modifier) || Input.GetKey(KeyCode.RightShift);
+			bool holdingModifier = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
 
 			// With an item in hand, or with cookable ore in the inventory, vanilla handles a plain
 			// click; Shift routes it here.
@@ -322,16 +321,15 @@ namespace ArcadeDrawers
 			// The chosen ore may still be rejected by this smelter.
 			if (!smelter.Method("IsItemAllowed", oreName).GetValue<bool>())
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_wontwork");
+				user.Message(MessageHud.MessageType.Center, "$msg_wontwork");
 				__result = false;
 				return false;
 			}
 
-			int maxOre = __instance.m_maxOre;
-			int space = maxOre - queueSize;
+			int space = __instance.m_maxOre - queueSize;
 			if (space <= 0)
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_itsfull");
+				user.Message(MessageHud.MessageType.Center, "$msg_itsfull");
 				__result = false;
 				return false;
 			}
@@ -350,7 +348,7 @@ namespace ArcadeDrawers
 			int added = fromInventory + fromDrawers;
 			if (added > 0)
 			{
-				((Character)user).Message(MessageHud.MessageType.Center, "$msg_added " + oreItem + (added > 1 ? " x" + added : ""));
+				user.Message(MessageHud.MessageType.Center, "$msg_added " + oreItem + (added > 1 ? " x" + added : ""));
 				// One RPC per unit, each adding a single ore of this type.
 				for (int i = 0; i < added; i++) netView.InvokeRPC("RPC_AddOre", oreName, false);
 				// Sets the added-ore time and animation the same way vanilla feedback would, since

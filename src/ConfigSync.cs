@@ -55,11 +55,11 @@ namespace ArcadeDrawers
             {
                 // Set before registering so a failure here is not retried every frame.
                 _registered = true;
-                ZRoutedRpc.instance.Register(RpcRequest, new Action<long>(RPC_Request));
-                ZRoutedRpc.instance.Register<ZPackage>(RpcValues, new Action<long, ZPackage>(RPC_Values));
+                ZRoutedRpc.instance.Register(RpcRequest, RPC_Request);
+                ZRoutedRpc.instance.Register<ZPackage>(RpcValues, RPC_Values);
                 // Servers that still use the old ID: keep compatibility.
-                ZRoutedRpc.instance.Register(LegacyRpcRequest, new Action<long>(RPC_Request));
-                ZRoutedRpc.instance.Register<ZPackage>(LegacyRpcValues, new Action<long, ZPackage>(RPC_Values));
+                ZRoutedRpc.instance.Register(LegacyRpcRequest, RPC_Request);
+                ZRoutedRpc.instance.Register<ZPackage>(LegacyRpcValues, RPC_Values);
             }
 
             // Stops asking once values arrived, after six tries, on the server itself, or while

@@ -16,7 +16,7 @@ namespace ArcadeDrawers
         /// Quad.
         /// </summary>
         internal string DisplayName(TierDef tier) =>
-            Slots == 1 ? tier.Name : tier.Name + " " + Loc.T("CompartmentsSuffix", (object)(Slots));
+            Slots == 1 ? tier.Name : tier.Name + " " + Loc.T("CompartmentsSuffix", Slots);
 
         internal static readonly LayoutDef Single = new LayoutDef { Index = 0, Rows = 1, Columns = 1, Suffix = "x1" };
         internal static readonly LayoutDef Double = new LayoutDef { Index = 1, Rows = 2, Columns = 1, Suffix = "x2" };
