@@ -9,7 +9,7 @@ namespace ArcadeDrawers
     [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     [BepInProcess("valheim.exe")]
     [BepInProcess("valheim_server.exe")]
-    [BepInDependency("com.jotunn.jotunn", BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(BuildCategory.JotunnGuid, BepInDependency.DependencyFlags.HardDependency)]
     public class ArcadeDrawersPlugin : BaseUnityPlugin
     {
         public const string PluginGuid = "arcade.valheim.arcadedrawers";

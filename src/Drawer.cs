@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using ArcadeDrawers.Visuals;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
 namespace ArcadeDrawers;
@@ -151,9 +151,9 @@ public class Drawer : MonoBehaviour
 			}
 
 			var p = child.localPosition;
-			child.localPosition = new Vector3(Mathf.Sign(p.x) * 1f * 0.5f * size,
-				p.y > 0.001f ? 1f * size : 0f,
-				Mathf.Sign(p.z) * 0.5f * 0.5f * size);
+			child.localPosition = new Vector3(Mathf.Sign(p.x) * DrawerModel.Width * 0.5f * size,
+				p.y > 0.001f ? DrawerModel.Height * size : 0f,
+				Mathf.Sign(p.z) * DrawerModel.Depth * 0.5f * size);
 		}
 
 		// Zero is nowhere in the clamp range, so the faces are rebuilt for the new size on the next Update.
@@ -753,7 +753,7 @@ public class Drawer : MonoBehaviour
 
 				if (inventory == null || !inventory.AddItem(stack))
 				{
-					var crate = Instantiate(prefab, at, UnityEngine.Random.rotation);
+					var crate = Instantiate(prefab, at, Random.rotation);
 					inventory = crate.GetComponent<Container>()?.GetInventory();
 
 					if (inventory == null || !inventory.AddItem(stack))

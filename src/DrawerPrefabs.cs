@@ -270,9 +270,9 @@ internal static class DrawerPrefabs
     {
         // Two heights, two spans and two depths give eight points. With size 1.5: x ±0.75, z
         // ±0.375, y 0 and 1.5.
-        var halfWidth = 0.5f * scale;
-        var halfDepth = 0.25f * scale;
-        var heights = new[] { 0f, 1f * scale };
+        var halfWidth = DrawerModel.Width / 2f * scale;
+        var halfDepth = DrawerModel.Depth / 2f * scale;
+        var heights = new[] { 0f, DrawerModel.Height * scale };
         var spans = new[] { -halfWidth, halfWidth };
         var depths = new[] { -halfDepth, halfDepth };
 

@@ -117,22 +117,22 @@ namespace ArcadeDrawers.Visuals
                 // Row 0 is placed at the top, so the cell list runs top-down.
                 float y = -innerH / 2f + cellH / 2f + (rows - 1 - row) * (cellH + pull) + 0.5f * Height;
 
-                faces.Box(new Vector3(x, y, Depth / 2f - 0.045f), new Vector3(cellW - 0.014f, cellH - 0.014f, 0.032f));
-                faces.Box(new Vector3(x, y, Depth / 2f - 0.03f),  new Vector3(cellW * 0.88f, cellH * 0.84f, 0.012f));
-                faces.Box(new Vector3(x, y, Depth / 2f - 0.026f), new Vector3(cellW * 0.84f, 0.008f, 0.006f));
+                faces.Box(new Vector3(x, y, Front - 0.045f), new Vector3(cellW - 0.014f, cellH - 0.014f, 0.032f));
+                faces.Box(new Vector3(x, y, Front - 0.03f),  new Vector3(cellW * 0.88f, cellH * 0.84f, 0.012f));
+                faces.Box(new Vector3(x, y, Front - 0.026f), new Vector3(cellW * 0.84f, 0.008f, 0.006f));
 
                 // Handle below the middle of the face: plate, boss, stem and ring.
                 float handle = y - cellH * 0.38f;
-                brass.Box(new Vector3(x, handle, Depth / 2f - 0.024f), new Vector3(0.046f, 0.046f, 0.006f));
-                brass.Box(new Vector3(x, handle, Depth / 2f - 0.021f), new Vector3(0.032f, 0.032f, 0.006f));
-                brass.Box(new Vector3(x, handle, Depth / 2f - 0.013f), new Vector3(0.018f, 0.024f, 0.018f));
-                brass.Ring(new Vector3(x, handle - 0.022f, Depth / 2f - 0.01f), ringDia: 0.02f, outerDia: 0.034f, length: 0.01f, sides: 14);
+                brass.Box(new Vector3(x, handle, Front - 0.024f), new Vector3(0.046f, 0.046f, 0.006f));
+                brass.Box(new Vector3(x, handle, Front - 0.021f), new Vector3(0.032f, 0.032f, 0.006f));
+                brass.Box(new Vector3(x, handle, Front - 0.013f), new Vector3(0.018f, 0.024f, 0.018f));
+                brass.Ring(new Vector3(x, handle - 0.022f, Front - 0.01f), ringDia: 0.02f, outerDia: 0.034f, length: 0.01f, sides: 14);
 
                 var holder = new GameObject("face" + cells.Count) { layer = model.gameObject.layer };
                 holder.transform.SetParent(model, false);
                 // The holder sits just in front of the face so labels on it are not hidden by the
                 // panel boxes.
-                holder.transform.localPosition = new Vector3(x, y, Depth / 2f - 0.027f);
+                holder.transform.localPosition = new Vector3(x, y, Front - 0.027f);
 
                 // Center keeps z 0; only the holder carries the front offset.
                 cells.Add(new Cell { Center = new Vector3(x, y, 0f), Size = new Vector2(cellW, cellH), Face = holder.transform });
@@ -159,10 +159,10 @@ namespace ArcadeDrawers.Visuals
 
             foreach (float x in sides)
             foreach (float y in rails) {
-                trim.Box(new Vector3(x, y, Depth / 2f + 0.002f), new Vector3(0.06f, 0.06f, 0.006f));
+                trim.Box(new Vector3(x, y, Front + 0.002f), new Vector3(0.06f, 0.06f, 0.006f));
                 // Wood tier pins are added to the brass builder, so they take the fittings
                 // material.
-                fittings.Box(new Vector3(x, y, Depth / 2f + 0.007f), Vector3.one * 0.018f);
+                fittings.Box(new Vector3(x, y, Front + 0.007f), Vector3.one * 0.018f);
             }
         }
 
@@ -170,7 +170,7 @@ namespace ArcadeDrawers.Visuals
         // along each side of the carcass.
         private static void AddIronReinforcements(MeshBuilder iron)
         {
-            float z = Depth / 2f + 0.003f;
+            float z = Front + 0.003f;
 
             iron.Box(new Vector3(-0.46f, 0.5f, z),       new Vector3(0.045f, 0.98f, 0.008f));
             iron.Box(new Vector3( 0.46f, 0.5f, z),       new Vector3(0.045f, 0.98f, 0.008f));
@@ -192,7 +192,7 @@ namespace ArcadeDrawers.Visuals
         // slabs, and gold plates at the four corners.
         private static void AddMarbleAccents(MeshBuilder gold, float innerW, float innerH)
         {
-            float z    = Depth / 2f + 0.004f;
+            float z    = Front + 0.004f;
             float band = 0.016f;
 
             gold.Box(new Vector3(0f,                  0.955f, z), new Vector3(innerW + 0.04f, band, 0.008f));
@@ -202,8 +202,8 @@ namespace ArcadeDrawers.Visuals
             gold.Box(new Vector3(-(innerW + 0.02f) / 2f, 0.5f, z), new Vector3(band, innerH + 0.04f, 0.008f));
             gold.Box(new Vector3( (innerW + 0.02f) / 2f, 0.5f, z), new Vector3(band, innerH + 0.04f, 0.008f));
 
-            gold.Box(new Vector3(0f, 1.015f,  Depth / 2f + 0.012f), new Vector3(Width + 0.05f, 0.014f, 0.012f));
-            gold.Box(new Vector3(0f, -0.015f, Depth / 2f + 0.012f), new Vector3(Width + 0.05f, 0.014f, 0.012f));
+            gold.Box(new Vector3(0f, 1.015f,  Front + 0.012f), new Vector3(Width + 0.05f, 0.014f, 0.012f));
+            gold.Box(new Vector3(0f, -0.015f, Front + 0.012f), new Vector3(Width + 0.05f, 0.014f, 0.012f));
 
             float[] ex = { -0.46f, 0.46f };
             float[] ey = { 0.04f, 0.96f };
