@@ -254,7 +254,7 @@ namespace ArcadeDrawers
                      .ToList();
 
             _title.text = "❖ " + Loc.T("LedgerName").ToUpper() + " ❖";
-            bool bg = Loc.IsBulgarian;
+            bool bulgarian = Loc.IsBulgarian;
             string badge = "";
             // With the master switch off there is one red badge. With it on, only the sub-switches
             // that are off are listed. Example: wood and coal off gives "[Wood: OFF • Coal: OFF]".
@@ -266,9 +266,9 @@ namespace ArcadeDrawers
             else
             {
                 var disabled = new List<string>();
-                if (!ModConfig.AutoFeedWood.Value) disabled.Add(bg ? "Дърва: ИЗКЛ" : "Wood: OFF");
-                if (!ModConfig.AutoFeedOre.Value) disabled.Add(bg ? "Руда: ИЗКЛ" : "Ore: OFF");
-                if (!ModConfig.AutoFeedCoal.Value) disabled.Add(bg ? "Гориво: ИЗКЛ" : "Coal: OFF");
+                if (!ModConfig.AutoFeedWood.Value) disabled.Add(bulgarian ? "Дърва: ИЗКЛ" : "Wood: OFF");
+                if (!ModConfig.AutoFeedOre.Value) disabled.Add(bulgarian ? "Руда: ИЗКЛ" : "Ore: OFF");
+                if (!ModConfig.AutoFeedCoal.Value) disabled.Add(bulgarian ? "Гориво: ИЗКЛ" : "Coal: OFF");
                 if (disabled.Count > 0)
                 {
                     badge = "   <color=#E2B052>[" + string.Join(" • ", disabled) + "]</color>";
@@ -394,10 +394,10 @@ namespace ArcadeDrawers
             // Populate tooltip with withdrawal options
             if (element.m_tooltip != null)
             {
-                bool bg_lang = Loc.IsBulgarian;
+                bool bulgarian = Loc.IsBulgarian;
                 // Plural suffix for HintClick. One compartment gives nothing ("чекмедже", "drawer"),
                 // more gives Bulgarian "та" ("чекмеджета") or English "s".
-                var stackWord = entry.Compartments == 1 ? "" : (bg_lang ? "та" : "s");
+                var stackWord = entry.Compartments == 1 ? "" : (bulgarian ? "та" : "s");
                 element.m_tooltip.Set(shared.m_name, Loc.T("HintClick", entry.Count, entry.Compartments, stackWord), null);
             }
         }
@@ -613,8 +613,7 @@ namespace ArcadeDrawers
 
             if (_modalInfo != null)
             {
-                bool bg = Loc.IsBulgarian;
-                if (bg)
+                if (Loc.IsBulgarian)
                 {
                     _modalInfo.text = $"Радиус: <b>{ModConfig.AutoFeedRange.Value:0}м</b>   •   Резерв дърва: <b>{ModConfig.AutoFeedReserveWood.Value}</b>   •   Резерв руда: <b>{ModConfig.AutoFeedReserveOre.Value}</b>";
                 }
@@ -787,12 +786,12 @@ namespace ArcadeDrawers
                 // Clones the game's stack-all button to get its look. The Localize components are
                 // stripped from the clone so they cannot overwrite the text set below. The ToList
                 // snapshot is taken before anything is destroyed.
-                var autoFeedObj = UnityEngine.Object.Instantiate(gui.m_stackAllButton.gameObject, cbrt);
+                var autoFeedObj = Object.Instantiate(gui.m_stackAllButton.gameObject, cbrt);
                 autoFeedObj.name = "autofeed_btn";
                 var monos = autoFeedObj.GetComponentsInChildren<MonoBehaviour>(true);
                 foreach (var mono in monos.Where(c => c.GetType().Name == "Localize").ToList())
                 {
-                    UnityEngine.Object.DestroyImmediate(mono);
+                    Object.DestroyImmediate(mono);
                 }
 
                 panel._autoFeedBtnImg = autoFeedObj.GetComponent<Image>();
@@ -819,26 +818,26 @@ namespace ArcadeDrawers
                     panel._autoFeedBtnText.fontSize = 12.5f;
                 }
 
-                var artRt = (RectTransform)autoFeedObj.transform;
-                artRt.anchorMin = new Vector2(1f, 0.5f);
-                artRt.anchorMax = new Vector2(1f, 0.5f);
-                artRt.pivot = new Vector2(1f, 0.5f);
-                artRt.sizeDelta = new Vector2(buttonWidth, 28f);
+                var autoFeedRt = (RectTransform)autoFeedObj.transform;
+                autoFeedRt.anchorMin = new Vector2(1f, 0.5f);
+                autoFeedRt.anchorMax = new Vector2(1f, 0.5f);
+                autoFeedRt.pivot = new Vector2(1f, 0.5f);
+                autoFeedRt.sizeDelta = new Vector2(buttonWidth, 28f);
                 // Store-all spans -12 to -126 (114 wide), so starting at -136 leaves a 10-pixel
                 // gap between the two buttons.
-                artRt.anchoredPosition = new Vector2(-136f, 0f);
+                autoFeedRt.anchoredPosition = new Vector2(-136f, 0f);
             }
 
             // "Store all" button
             if (gui.m_stackAllButton != null)
             {
-                var stackAllObj = UnityEngine.Object.Instantiate(gui.m_stackAllButton.gameObject, cbrt);
+                var stackAllObj = Object.Instantiate(gui.m_stackAllButton.gameObject, cbrt);
                 stackAllObj.name = "store_all";
 
                 var monos = stackAllObj.GetComponentsInChildren<MonoBehaviour>(true);
                 foreach (var mono in monos.Where(c => c.GetType().Name == "Localize").ToList())
                 {
-                    UnityEngine.Object.DestroyImmediate(mono);
+                    Object.DestroyImmediate(mono);
                 }
 
                 var img = stackAllObj.GetComponent<Image>();
@@ -872,12 +871,12 @@ namespace ArcadeDrawers
                     panel._storeAllTooltip.m_text = Loc.T("StoreAllTooltipDesc");
                 }
 
-                var rt2 = (RectTransform)stackAllObj.transform;
-                rt2.anchorMin = new Vector2(1f, 0.5f);
-                rt2.anchorMax = new Vector2(1f, 0.5f);
-                rt2.pivot = new Vector2(1f, 0.5f);
-                rt2.sizeDelta = new Vector2(buttonWidth, 28f);
-                rt2.anchoredPosition = new Vector2(-12f, 0f);
+                var storeAllRt = (RectTransform)stackAllObj.transform;
+                storeAllRt.anchorMin = new Vector2(1f, 0.5f);
+                storeAllRt.anchorMax = new Vector2(1f, 0.5f);
+                storeAllRt.pivot = new Vector2(1f, 0.5f);
+                storeAllRt.sizeDelta = new Vector2(buttonWidth, 28f);
+                storeAllRt.anchoredPosition = new Vector2(-12f, 0f);
             }
 
             // Status text (below controls)
@@ -907,8 +906,7 @@ namespace ArcadeDrawers
             panel._hint.rectTransform.pivot = new Vector2(0f, 0f);
 
             // --- List grid ---
-            var prefab = gui.m_playerGrid;
-            panel._elementPrefab = prefab.m_elementPrefab;
+            panel._elementPrefab = gui.m_playerGrid.m_elementPrefab;
             // Cell size comes from the game's element prefab. A width under 10 falls back to 64 ×
             // 64.
             var cellSize = ((RectTransform)panel._elementPrefab.transform).sizeDelta;

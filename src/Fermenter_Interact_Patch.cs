@@ -35,7 +35,7 @@ internal static class Fermenter_Interact_Patch
         if (!t.Field<bool>("m_hasRoof").Value || t.Field<bool>("m_exposed").Value) return true;
 
         // The player carries an ingredient: drawers are only a last resort.
-        if ((t.Method("FindCookableItem", player.GetInventory()).GetValue<ItemDrop.ItemData>()) != null)
+        if (t.Method("FindCookableItem", player.GetInventory()).GetValue<ItemDrop.ItemData>() != null)
             return true;
 
         Fermenter.ItemConversion? match = null;
@@ -54,22 +54,22 @@ internal static class Fermenter_Interact_Patch
         }
         if (match == null || match.m_from == null) return true;
 
-        var display2 = match.m_from.m_itemData?.m_shared?.m_name;
-        var prefab2 = match.m_from.gameObject.name;
+        var matchName = match.m_from.m_itemData?.m_shared?.m_name;
+        var matchPrefab = match.m_from.gameObject.name;
         var taken = 0;
         // One unit, by display name first, then by prefab name. If nothing is taken, vanilla runs
         // as if the patch weren't there.
-        if (!string.IsNullOrEmpty(display2)) taken = DrawerNetwork.TakeForCraft(display2!, 1);
-        if (taken <= 0 && !string.IsNullOrEmpty(prefab2))
-            taken = DrawerNetwork.TakeForCraft(prefab2!, 1);
+        if (!string.IsNullOrEmpty(matchName)) taken = DrawerNetwork.TakeForCraft(matchName!, 1);
+        if (taken <= 0 && !string.IsNullOrEmpty(matchPrefab))
+            taken = DrawerNetwork.TakeForCraft(matchPrefab!, 1);
         if (taken <= 0) return true;
 
         // Ownership is claimed before sending, so the fermenter has an owner to receive the item,
         // identified by its prefab name hash.
         if (!nview.HasOwner()) nview.ClaimOwnership();
-        nview.InvokeRPC("RPC_AddItem", prefab2.GetStableHashCode(), false);
+        nview.InvokeRPC("RPC_AddItem", matchPrefab.GetStableHashCode(), false);
 
-        var label = Localization.instance?.Localize(display2 ?? prefab2) ?? (display2 ?? prefab2);
+        var label = Localization.instance?.Localize(matchName ?? matchPrefab) ?? (matchName ?? matchPrefab);
         player.Message(MessageHud.MessageType.TopLeft,
             Localization.instance?.Localize("$msg_added", label) ?? $"Added {label}");
 

@@ -144,14 +144,14 @@ namespace ArcadeDrawers.Visuals
                 {
                     // Eight strokes spaced 0.028 apart from -0.100 to 0.096 along the page's
                     // depth.
-                    float xoff = -0.100f + i * 0.028f;
+                    float strokeOffset = -0.100f + i * 0.028f;
                     // The first stroke is shortened like a heading; the rest vary slightly in
                     // length through a sine, with side shifting the phase so the two pages differ.
-                    float h = i == 0 ? 0.090f : (0.135f + 0.018f * Mathf.Sin(i * 1.6f + side));
-                    Vector3 stroke = pageCenter + up * 0.011f + fwd * xoff - right * 0.018f;
+                    float length = i == 0 ? 0.090f : (0.135f + 0.018f * Mathf.Sin(i * 1.6f + side));
+                    Vector3 stroke = pageCenter + up * 0.011f + fwd * strokeOffset - right * 0.018f;
                     // The box's x size is the stroke length, so each stroke runs across the page
                     // width.
-                    inkL.Box(stroke, right, up, fwd, new Vector3(h, 0.0016f, 0.0042f));
+                    inkL.Box(stroke, right, up, fwd, new Vector3(length, 0.0016f, 0.0042f));
                 }
             }
 
@@ -162,9 +162,9 @@ namespace ArcadeDrawers.Visuals
             ribbonL.Beam(pageC + up * 0.015f + fwd * 0.180f, pageC - up * 0.140f + fwd * 0.220f, 0.020f, 0.003f, fwd);
 
             // --- A glowing light on a gold stand at the left corner ---
-            Vector3 qBase = new Vector3(-0.28f, 0.98f, 0.16f);
-            goldL.Box(qBase + Vector3.up * 0.015f, new Vector3(0.08f, 0.025f, 0.08f)); // stand
-            flameL.Box(qBase + Vector3.up * 0.070f, new Vector3(0.055f, 0.090f, 0.055f)); // glow
+            Vector3 lightBase = new Vector3(-0.28f, 0.98f, 0.16f);
+            goldL.Box(lightBase + Vector3.up * 0.015f, new Vector3(0.08f, 0.025f, 0.08f)); // stand
+            flameL.Box(lightBase + Vector3.up * 0.070f, new Vector3(0.055f, 0.090f, 0.055f)); // glow
 
             // --- A quill standing in an inkwell at the right corner ---
             Vector3 inkwell = new Vector3(0.28f, 0.98f, 0.16f);
