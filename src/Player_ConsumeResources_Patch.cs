@@ -18,7 +18,8 @@ namespace ArcadeDrawers
         private static void Prefix(Player __instance, Piece.Requirement[] requirements, int qualityLevel, int itemQuality, int multiplier)
         {
             // Only the local player's crafting draws from drawers.
-            if (!ModConfig.CraftFromDrawers.Value || __instance != Player.m_localPlayer) return;            if (requirements == null) return;
+            if (!ModConfig.CraftFromDrawers.Value || __instance != Player.m_localPlayer) return;
+            if (requirements == null) return;
             CraftContext.Without(() => PrepareResourcesFromDrawers(__instance, requirements, qualityLevel, itemQuality, multiplier));
         }
 

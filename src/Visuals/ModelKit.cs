@@ -387,30 +387,30 @@ namespace ArcadeDrawers.Visuals
             {
                 foreach (var name in prefabs)
                 {
-                // Prefabs are searched in the order given within each pass, so earlier names win.
-                var prefab = scene.GetPrefab(name);
-                if (prefab == null)
-                {
-                    continue;
-                }
-                foreach (var renderer in prefab.GetComponentsInChildren<MeshRenderer>(true))
-                {
-                    foreach (var material in renderer.sharedMaterials)
+                    // Prefabs are searched in the order given within each pass, so earlier names win.
+                    var prefab = scene.GetPrefab(name);
+                    if (prefab == null)
                     {
-                        if (material == null || IsOverlay(material))
-                        {
-                            continue;
-                        }
-                        // Null-conditional: a material with no shader never passes the first pass.
-                        if (matchPieceShader && material.shader?.name != "Custom/Piece")
-                        {
-                            continue;
-                        }
-                        // This returns the shared game material itself, not a copy; change it only
-                        // through Metal, Tinted, Painted or Glow.
-                        return material;
+                        continue;
                     }
-                }
+                    foreach (var renderer in prefab.GetComponentsInChildren<MeshRenderer>(true))
+                    {
+                        foreach (var material in renderer.sharedMaterials)
+                        {
+                            if (material == null || IsOverlay(material))
+                            {
+                                continue;
+                            }
+                            // Null-conditional: a material with no shader never passes the first pass.
+                            if (matchPieceShader && material.shader?.name != "Custom/Piece")
+                            {
+                                continue;
+                            }
+                            // This returns the shared game material itself, not a copy; change it only
+                            // through Metal, Tinted, Painted or Glow.
+                            return material;
+                        }
+                    }
                 }
             }
             return null;
