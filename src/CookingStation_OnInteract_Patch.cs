@@ -15,10 +15,10 @@ namespace ArcadeDrawers
                 return true;
             }
             var player = user as Player;
-            var zdo = __instance.GetComponent<ZNetView>();
+            var nview = __instance.GetComponent<ZNetView>();
             // Only the local player's own interaction may take from drawers; other players and
             // invalid stations fall back to vanilla.
-            if (player == null || player != Player.m_localPlayer || zdo == null || !zdo.IsValid())
+            if (player == null || player != Player.m_localPlayer || nview == null || !nview.IsValid())
             {
                 return true;
             }
@@ -62,13 +62,13 @@ namespace ArcadeDrawers
                 return true; // nothing was taken: the vanilla message will say it
             }
             // The same RPC the game uses with the player's items.
-            if (!zdo.HasOwner())
+            if (!nview.HasOwner())
             {
                 // The RPC acts through the station's owner; claiming an unowned station makes this
                 // client the one that handles it.
-                zdo.ClaimOwnership();
+                nview.ClaimOwnership();
             }
-            zdo.InvokeRPC("RPC_AddItem", fromPrefab, false);
+            nview.InvokeRPC("RPC_AddItem", fromPrefab, false);
             if (__instance.m_skill != Skills.SkillType.None)
             {
                 Player.m_localPlayer.RaiseSkill(__instance.m_skill, 0.4f);
